@@ -22,6 +22,11 @@ namespace Us.Core.FrameWork.BrateBex
         public static short ExcelHeightTitleChild = 600;
         public static short ExcelHeightTitleInfo = 400;
 
+        /// <summary>
+        /// 默认列宽(字符数)，逗号分隔
+        /// </summary>
+        public static string ExcelCellWidthDefaultKey = "20,20,20,20,20,20,20,20,20,20";
+
 
 
         /// <summary>

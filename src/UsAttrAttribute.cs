@@ -1,6 +1,5 @@
 using System;
 
-using Us.Standard.AttributeEnum;
 
 namespace Us.Core.FrameWork.BrateBex
 {

@@ -13,7 +13,6 @@ using Us.Core.FrameWork.Resources;
 using Us.Standard.BrateBex.Core;
 using Us.Standard.BrateBex;
 using System.Data.OleDb;
-using Us.Core.Entity;
 
 namespace Us.Core.FrameWork.BrateBex
 {
@@ -166,6 +165,16 @@ namespace Us.Core.FrameWork.BrateBex
         /// <param name="sShowName"></param>
         public void UsExportExcelOut(string sFilePath, string sShowName)
         {
+            // 没有当前请求时不输出
+            if (UsHttpContext.Current == null)
+            {
+                return;
+            }
+            var response = UsHttpContext.Response;
+            response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
+            response.ContentLength = new FileInfo(sFilePath).Length;
+            response.Headers.ContentDisposition = new Microsoft.Net.Http.Headers.ContentDispositionHeaderValue("attachment") { FileNameStar = sShowName }.ToString();
+            Microsoft.AspNetCore.Http.SendFileResponseExtensions.SendFileAsync(response, sFilePath).GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -332,11 +341,11 @@ namespace Us.Core.FrameWork.BrateBex
                 }
             }
             sbconn.Append("Data Source=");
-            // A path that is not an existing file is passed through UsKMapPath.UsPath before use;
+            // A path that is not an existing file is passed through UsMapPath.UsPath before use;
             // an existing path is used as given.
             if (!File.Exists(sPath))
             {
-                sPath = UsKMapPath.UsPath(sPath);
+                sPath = UsMapPath.UsPath(sPath);
             }
             sbconn.Append(sPath);
             sbconn.Append("");
@@ -375,10 +384,10 @@ namespace Us.Core.FrameWork.BrateBex
             }
             sbconn.Append("Data Source=");
             // Same path resolution rule as the other overload: non-existing paths go through
-            // UsKMapPath.UsPath.
+            // UsMapPath.UsPath.
             if (!File.Exists(sPath))
             {
-                sPath = UsKMapPath.UsPath(sPath);
+                sPath = UsMapPath.UsPath(sPath);
             }
             sbconn.Append(sPath);
             sbconn.Append("");
@@ -484,7 +493,7 @@ namespace Us.Core.FrameWork.BrateBex
             }
             // The stored save path stays unmapped; only the local copy is mapped to a physical
             // path.
-            sSavePath = UsKMapPath.UsPath(sSavePath);
+            sSavePath = UsMapPath.UsPath(sSavePath);
             //显示名字
             if (string.IsNullOrEmpty(uExcel.sShowName))
             {
@@ -508,7 +517,7 @@ namespace Us.Core.FrameWork.BrateBex
             var isSonLodeFile = false;//是否用子模板
             // A template file named sSelfFilePath plus ".xlsx" is used when it exists; its sheet
             // is looked up by sSheet, which must already exist in the template.
-            var sFileString = UsKMapPath.UsPath(uExcel.sSelfFilePath + ExcelExt);
+            var sFileString = UsMapPath.UsPath(uExcel.sSelfFilePath + ExcelExt);
             ICellStyle CellStyleValue = null;
             IFont fontCellStyleValue = null;
 
@@ -917,6 +926,20 @@ namespace Us.Core.FrameWork.BrateBex
         /// <param name="sPath"></param>
         public void UsExcelCenter(string sPath)
         {
+            IWorkbook workbook;
+            using (var fs = new FileStream(sPath, FileMode.Open, FileAccess.Read))
+            {
+                workbook = WorkbookFactory.Create(fs);
+            }
+            // 每个工作表打印时水平居中
+            for (var i = 0; i < workbook.NumberOfSheets; i++)
+            {
+                workbook.GetSheetAt(i).HorizontallyCenter = true;
+            }
+            using (var fs = File.Create(sPath))
+            {
+                workbook.Write(fs);
+            }
         }
 
         /// <summary>
@@ -957,7 +980,7 @@ namespace Us.Core.FrameWork.BrateBex
 
                 uExcel.sSavePath = sSavePath;
             }
-            sSavePath = UsKMapPath.UsPath(sSavePath);
+            sSavePath = UsMapPath.UsPath(sSavePath);
             //显示名字
             if (string.IsNullOrEmpty(uExcel.sShowName))
             {
@@ -976,7 +999,7 @@ namespace Us.Core.FrameWork.BrateBex
             IWorkbook XSSFWorkbook = null;
             ISheet sheet = null;
             var isSonLodeFile = false;//是否用子模板
-            var sFileString = UsKMapPath.UsPath(uExcel.sSelfFilePath + ExcelExt);
+            var sFileString = UsMapPath.UsPath(uExcel.sSelfFilePath + ExcelExt);
             ICellStyle CellStyleValue = null;
             IFont fontCellStyleValue = null;
 
@@ -1388,7 +1411,7 @@ namespace Us.Core.FrameWork.BrateBex
             // of cell (col2, row2), with zero offsets.
             var anchor = new XSSFClientAnchor(0, 0, 0, 0, col1, row1, col2, row2);
             var xssfSimpleShape = patriarch.CreateSimpleShape(anchor);
-            xssfSimpleShape.ShapeType = (int)NPOI.XSSF.UserModel.ShapeTypes.Line;
+            xssfSimpleShape.ShapeType = (int)NPOI.SS.UserModel.ShapeTypes.Line;
             xssfSimpleShape.LineStyle = NPOI.SS.UserModel.LineStyle.None;
             xssfSimpleShape.LineWidth = 1.0;
             xssfSimpleShape.SetLineStyleColor(0, 0, 0);

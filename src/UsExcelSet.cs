@@ -28,5 +28,9 @@ namespace Us.Core.FrameWork.BrateBex
         public int iReapterRow = 0;
         public string sSheetJwNumber = "";
         public string sMustReplaceSkyTID = "";
+        /// <summary>
+        /// 模板文件路径(不含扩展名)，默认不用模板
+        /// </summary>
+        public string sSelfFilePath;
     }
 }

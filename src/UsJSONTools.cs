@@ -4,13 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using Us.Core.Entity;
 using Us.Core.FrameWork;
 using Us.Standard.BrateBex;
-using Us.Standard.BrateBex.Basic;
 using Us.Standard.BrateBex.Core;
 using Us.Standard.BrateBex.Resources;
-using Us.Standard.BrateBex.UsFile;
 using System.Data;
 
 using Us.Core.FrameWork.Resources;
@@ -73,7 +70,7 @@ namespace Us.Core.FrameWork.BrateBex
             if(strJSON!="")
             {
                 sJSONs = sJSONs.Trim(UsConst.BrateBex_json_end_f.ToCharArray());
-                sJSONs = sJSONs + UsConst.BrateBex_json_end_h + strJSON + UsConst.BrateBex_json_end;
+                sJSONs = sJSONs + UsConst.BrateBex_json_end_h + strJSON + UsConst.BrateBex_json_end_f;
 
             }
            return sJSONs;
@@ -584,7 +581,7 @@ namespace Us.Core.FrameWork.BrateBex
                     listStr.Add(Store.ToString());
                 }
 
-                Pro.SetValue(entity, listStr.ToKUString(UsConst.OP_regex_split1), null);
+                Pro.SetValue(entity, listStr.ToNUString(UsConst.OP_regex_split1), null);
                 return true;
 
             }
@@ -601,7 +598,7 @@ namespace Us.Core.FrameWork.BrateBex
                         listStr.Add(Store.ToString());
                     }
 
-                    Pro.SetValue(entity, listStr.ToKUString(UsConst.OP_regex_split1), null);
+                    Pro.SetValue(entity, listStr.ToNUString(UsConst.OP_regex_split1), null);
                     return true;
 
                 }

@@ -5,7 +5,6 @@ using System.Drawing;
 using Us.Core.FrameWork.BrateBex;
 using Us.Standard.BrateBex;
 using Us.Standard.BrateBex.Core;
-using Us.Standard.BrateBex.UsFile;
 
 namespace Us.Core.FrameWork.BrateBex
 {
@@ -33,7 +32,7 @@ namespace Us.Core.FrameWork.BrateBex
         /// <param name="sPath"></param>
         /// <returns></returns>
         public static Image UsGetFromPath(String sPath) {
-            sPath = UsKMapPath.UsPath(sPath);
+            sPath = UsMapPath.UsPath(sPath);
 
             Image img = Image.FromFile(sPath);
             return img;

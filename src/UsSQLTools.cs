@@ -69,9 +69,9 @@ namespace Us.Core.FrameWork.BrateBex
         public static string UsCodeSplit(String sKey)
         {
             var sResult = sKey;
-            sResult = sResult.Trim(PubConstant.sStringSplit.ToCharArray());
-            sResult = sResult.Replace(PubConstant.sStringSplit+ PubConstant.sStringSplit, PubConstant.sStringSplit);
-            sResult = "" + PubConstant.sStringSplit + sResult + PubConstant.sStringSplit + "";
+            sResult = sResult.Trim(BasicEntity.sStringSplit.ToCharArray());
+            sResult = sResult.Replace(BasicEntity.sStringSplit+ BasicEntity.sStringSplit, BasicEntity.sStringSplit);
+            sResult = "" + BasicEntity.sStringSplit + sResult + BasicEntity.sStringSplit + "";
             return sResult;
         }
     }

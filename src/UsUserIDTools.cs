@@ -1,5 +1,4 @@
 using System;
-using Us.Standard.BrateBex.UsStrings;
 using Us.Core.FrameWork.BrateBex;
 using Us.Core.FrameWork.Resources;
 using Us.Core.FrameWork.Utils;

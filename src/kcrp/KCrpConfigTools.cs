@@ -6,13 +6,10 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
-using Us.Core.Entity;
 using Us.Core.FrameWork.Resources;
 using Us.Core.FrameWork.Utils;
 using Us.Standard.BrateBex;
-using Us.Standard.BrateBex.Basic;
 using Us.Standard.BrateBex.Core;
-using Us.Standard.BrateBex.UsFile;
 
 namespace Us.Core.FrameWork.BrateBex.kcrp
 {

@@ -212,7 +212,7 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
         {
             var path = KCrpRunTools.getsavepath();
 
-            path = UsKMapPath.UsPath(path);
+            path = UsMapPath.UsPath(path);
 
             var argi = KNCrpSetConfigTools._crp2config.retain_days;
 
@@ -248,7 +248,7 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
         {
             var path = KCrpRunTools.getsavepath();
 
-            path = UsKMapPath.UsPath(path);
+            path = UsMapPath.UsPath(path);
 
             try
             {

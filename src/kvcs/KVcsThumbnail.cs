@@ -30,7 +30,7 @@ namespace Us.Core.FrameWork.BrateBex.kvcs
 		{
 			// -y overwrites an existing file and scale=320:-1 fixes the width at 320 while keeping
 			// the aspect ratio, so 1280x720 becomes 320x180.
-			string arguments = "-y -vcodec h264 -rtsp_transport tcp -i " + QuoteArgument(input) + " -frames:v 1 -update 1 -vf scale=320:-1 " + QuoteArgument(output);
+			string arguments = "-y -vcodec h264 -i " + QuoteArgument(input) + " -frames:v 1 -update 1 -vf scale=320:-1 " + QuoteArgument(output);
 			Process process = new Process
 			{
 				StartInfo = new ProcessStartInfo

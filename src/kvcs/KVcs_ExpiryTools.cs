@@ -63,7 +63,7 @@ namespace Us.Core.FrameWork.BrateBex.kvcs
 
                         CleanExpiredCache();
 
-                        await KVcs_ExpiryV2Tools.CleanZombieStreamsAsync(SrsApiUrl);
+                        await KVcsClearStreamTools.DoCleanAsync();
                     }
                     catch (Exception ex)
                     {
@@ -158,7 +158,7 @@ namespace Us.Core.FrameWork.BrateBex.kvcs
         {
             CleanExpiredCache();
 
-            await KVcs_ExpiryV2Tools.CleanZombieStreamsAsync(SrsApiUrl);
+            await KVcsClearStreamTools.DoCleanAsync();
         }
 
         public static void ClearInfo()
