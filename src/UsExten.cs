@@ -65,7 +65,7 @@ namespace Us.Core.FrameWork.BrateBex
         /// <returns>返回正常字符串</returns>
         public static string UsSQLBadChar(this string str)
         {
-            String sReplace = "'*,~,#,&,^,?,\",;,/,^,between";
+            String sReplace = "',*,~,#,&,^,?,\",;,/,^,between";
 
             var sArray = sReplace.Split(",".ToCharArray());
             for (int i = 0; i < sArray.Length; i++)

@@ -1,0 +1,47 @@
+// Stand-in for the streaming server's RTMP side: ffmpeg itself serves a test source at rtmp://127.0.0.1:PORT/APP/STREAM.
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace Us.Stubs
+{
+    public class StubRtmpSource : IDisposable
+    {
+        private readonly Process _ffmpeg;
+
+        public StubRtmpSource(string app, string stream)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Host = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg",
+                $"-loglevel error -re -f lavfi -i testsrc=size=640x360:rate=25 -c:v libx264 -g 25 -t 60 -f flv -listen 1 rtmp://{Host}/{app}/{stream}")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+            });
+            // ffmpeg takes one client only, so it is given time to listen rather than probed.
+            Thread.Sleep(1500);
+        }
+
+        /// <summary>
+        /// Address and port the source listens on.
+        /// </summary>
+        public string Host { get; }
+
+        public void Dispose()
+        {
+            try
+            {
+                _ffmpeg.Kill();
+            }
+            catch (InvalidOperationException)
+            {
+            }
+            _ffmpeg.Dispose();
+        }
+    }
+}
