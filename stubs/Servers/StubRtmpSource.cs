@@ -1,4 +1,5 @@
-// Stand-in for the streaming server's RTMP side: ffmpeg itself serves a test source at rtmp://127.0.0.1:PORT/APP/STREAM.
+// Stand-in for the streaming server's RTMP side: ffmpeg itself serves a test source at rtmp://127.0.0.1:PORT/APP/STREAM,
+// as fast as it is read, as a server that keeps the last key frame answers a new player.
 using System;
 using System.Diagnostics;
 using System.Net;
@@ -18,7 +19,7 @@ namespace Us.Stubs
             Host = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             _ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg",
-                $"-loglevel error -re -f lavfi -i testsrc=size=640x360:rate=25 -c:v libx264 -g 25 -t 60 -f flv -listen 1 rtmp://{Host}/{app}/{stream}")
+                $"-loglevel quiet -f lavfi -i testsrc=size=640x360:rate=25 -c:v libx264 -g 25 -t 60 -f flv -listen 1 rtmp://{Host}/{app}/{stream}")
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
