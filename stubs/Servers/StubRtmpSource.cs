@@ -2,6 +2,8 @@
 // as fast as it is read, as a server that keeps the last key frame answers a new player.
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -24,8 +26,13 @@ namespace Us.Stubs
                 UseShellExecute = false,
                 RedirectStandardInput = true,
             });
-            // ffmpeg takes one client only, so it is given time to listen rather than probed.
-            Thread.Sleep(1500);
+            // ffmpeg takes one client only, so its socket is looked for in the kernel's table (state 0A,
+            // listening) rather than probed.
+            var listening = ":" + int.Parse(Host.Split(':')[1]).ToString("X4") + " 00000000:0000 0A";
+            for (var i = 0; i < 100 && !File.ReadAllLines("/proc/net/tcp").Any(l => l.Contains(listening)); i++)
+            {
+                Thread.Sleep(100);
+            }
         }
 
         /// <summary>
