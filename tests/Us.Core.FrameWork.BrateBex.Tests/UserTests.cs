@@ -1,4 +1,5 @@
 using System;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Session;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Caching.Memory;
@@ -46,17 +47,12 @@ namespace Us.Core.FrameWork.BrateBex.Tests
             Assert.Equal("h1", UsUserIDTools.UsK_GetTokenStr(AttrType.View));
             context.Request.Headers.Remove("Authorization");
             Assert.Equal("q1", UsUserIDTools.UsK_GetTokenStr(AttrType.View));
-            context.Request.QueryString = QueryStringEmpty();
+            context.Request.QueryString = QueryString.Empty;
             Assert.Equal("c1", UsUserIDTools.UsK_GetTokenStr(AttrType.View));
             Assert.Equal("c1", UsUserIDTools.UsK_GetUserIDNoCheck());
 
             TestRequest.None();
             Assert.Equal("", UsCookiesTools.KIOP_Cookies_GetLogin());
-        }
-
-        private static Microsoft.AspNetCore.Http.QueryString QueryStringEmpty()
-        {
-            return Microsoft.AspNetCore.Http.QueryString.Empty;
         }
 
         [Fact]
