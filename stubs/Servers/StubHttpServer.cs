@@ -17,17 +17,25 @@ namespace Us.Stubs
         public StubHttpServer(Func<string, string, string> handler)
         {
             _handler = handler;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            BaseUrl = "http://127.0.0.1:" + port;
+            BaseUrl = "http://127.0.0.1:" + FreePort();
             _listener.Prefixes.Add(BaseUrl + "/");
             _listener.Start();
             Task.Run(Loop);
         }
 
         public string BaseUrl { get; }
+
+        /// <summary>
+        /// A loopback port that is free now.
+        /// </summary>
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
 
         private async Task Loop()
         {

@@ -4,8 +4,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 
 namespace Us.Stubs
@@ -16,10 +14,8 @@ namespace Us.Stubs
 
         public StubRtmpSource(string app, string stream)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Host = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            var port = StubHttpServer.FreePort();
+            Host = "127.0.0.1:" + port;
             _ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg",
                 $"-loglevel quiet -f lavfi -i testsrc=size=640x360:rate=25 -c:v libx264 -g 25 -t 60 -f flv -listen 1 rtmp://{Host}/{app}/{stream}")
             {
@@ -28,7 +24,7 @@ namespace Us.Stubs
             });
             // ffmpeg takes one client only, so its socket is looked for in the kernel's table (state 0A,
             // listening) rather than probed.
-            var listening = ":" + int.Parse(Host.Split(':')[1]).ToString("X4") + " 00000000:0000 0A";
+            var listening = ":" + port.ToString("X4") + " 00000000:0000 0A";
             for (var i = 0; i < 100 && !File.ReadAllLines("/proc/net/tcp").Any(l => l.Contains(listening)); i++)
             {
                 Thread.Sleep(100);
