@@ -222,13 +222,13 @@ namespace Us.Core.FrameWork.BrateBex
             for (var i = rowstart; i <= rowend; i++)
             {
                 sTextNow = GetCellValue(sheet.GetRow(i).GetCell(col));
-                // When the text changes, the run that just ended is merged. For rows 2 to 6
-                // holding A, A, B, B, B this merges rows 2 to 3 here and rows 4 to 6 after the
-                // loop.
+                // When the text changes, the run that just ended is merged when it spans more
+                // than one row. For rows 2 to 6 holding A, A, B, B, B this merges rows 2 to 3
+                // here and rows 4 to 6 after the loop.
                 if (sText != sTextNow)
                 {
                     var region = new CellRangeAddress(iTempStart, i - 1, col, col);
-                    sheet.AddMergedRegion(region);
+                    if (i - 1 > iTempStart) sheet.AddMergedRegion(region);
                     iTempStart = i;
                     sText = sTextNow;
                 }

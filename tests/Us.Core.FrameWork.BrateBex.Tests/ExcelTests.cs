@@ -120,6 +120,14 @@ namespace Us.Core.FrameWork.BrateBex.Tests
 
             var regions = sheet.MergedRegions.Select(r => r.FormatAsString()).ToList();
             Assert.Equal(new[] { "B1:D1", "A1:A2", "A3:A5" }, regions);
+
+            var lone = new XSSFWorkbook().CreateSheet("s");
+            foreach (var (i, text) in new[] { "甲", "甲", "乙", "丙", "丙" }.Select((t, i) => (i, t)))
+            {
+                lone.CreateRow(i).CreateCell(0).SetCellValue(text);
+            }
+            excel.UsExcelSetCellMergeText(lone, 0, 4, 0);
+            Assert.Equal(new[] { "A1:A2", "A4:A5" }, lone.MergedRegions.Select(r => r.FormatAsString()));
         }
 
         [Fact]
