@@ -108,11 +108,16 @@ namespace Us.Core.FrameWork.BrateBex.Tests
         public void Merges_swap_reversed_columns_skip_single_cells_and_follow_equal_text()
         {
             var excel = new UsExcel();
-            var sheet = new XSSFWorkbook().CreateSheet("s");
-            foreach (var (i, text) in new[] { "A", "A", "B", "B", "B" }.Select((t, i) => (i, t)))
+            ISheet Column(params string[] texts)
             {
-                sheet.CreateRow(i).CreateCell(0).SetCellValue(text);
+                var column = new XSSFWorkbook().CreateSheet("s");
+                foreach (var (i, text) in texts.Select((t, i) => (i, t)))
+                {
+                    column.CreateRow(i).CreateCell(0).SetCellValue(text);
+                }
+                return column;
             }
+            var sheet = Column("A", "A", "B", "B", "B");
 
             excel.UsExcelSetCellMerge(sheet, 0, 0, 3, 1);
             excel.UsExcelSetCellMerge(sheet, 1, 1, 2, 2);
@@ -121,11 +126,7 @@ namespace Us.Core.FrameWork.BrateBex.Tests
             var regions = sheet.MergedRegions.Select(r => r.FormatAsString()).ToList();
             Assert.Equal(new[] { "B1:D1", "A1:A2", "A3:A5" }, regions);
 
-            var lone = new XSSFWorkbook().CreateSheet("s");
-            foreach (var (i, text) in new[] { "甲", "甲", "乙", "丙", "丙" }.Select((t, i) => (i, t)))
-            {
-                lone.CreateRow(i).CreateCell(0).SetCellValue(text);
-            }
+            var lone = Column("甲", "甲", "乙", "丙", "丙");
             excel.UsExcelSetCellMergeText(lone, 0, 4, 0);
             Assert.Equal(new[] { "A1:A2", "A4:A5" }, lone.MergedRegions.Select(r => r.FormatAsString()));
         }
