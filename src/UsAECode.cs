@@ -239,7 +239,7 @@ namespace Us.Core.FrameWork.BrateBex
 
         public static string UserGetStudentRegistrationPwd(bool isJM = false)
         {
-            string str = "freedom4life";
+            string str = UsConfigCore.UsAppSettingsGet("AppSettings.StudentRegistrationPwd");
             if (isJM == true)
             {
                 str = UsKMD5Tools.MD5Encrypt2018(str, "");

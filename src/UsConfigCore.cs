@@ -64,7 +64,7 @@ namespace Us.Core.FrameWork.BrateBex
             {
 
                 jsonObj[sKey] = sValue;//第一个字段（key）最好不要有特殊字符
-                UsSaveConfig(jsonObj, sPath);
+                if (UsSaveConfig(jsonObj, sPath) != 0) return -1;
             }
             catch (Exception e)
             {

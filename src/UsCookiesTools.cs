@@ -81,8 +81,9 @@ namespace Us.Core.FrameWork.BrateBex
         {
             var options1 = new CookieOptions
             {
-                Secure = false,
-                HttpOnly = false,
+                Secure = bSecure,
+                HttpOnly = true,
+                Domain = String.IsNullOrEmpty(sDomain) ? null : sDomain,
                 SameSite = SameSiteMode.Lax,
                 Expires = new DateTimeOffset(_LoginUserInfo.expires.AddDays(0))
             };

@@ -116,7 +116,7 @@ namespace Us.Core.FrameWork.BrateBex
         {
             if (!String.IsNullOrEmpty(sValue))
             {
-                sValue = sValue.Replace("\r\n", "");
+                sValue = sValue.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r\n", "").Replace("\n", "\\n").Replace("\r", "\\r");
 
             }
             return sValue;
@@ -134,7 +134,7 @@ namespace Us.Core.FrameWork.BrateBex
             {
                 DataRow dr = dt.Rows[i];
                 String s1 = dr[drowkey].Ext_IsDBNull(); ;
-                if (String.IsNullOrEmpty(sRow))
+                if (i == 0)
                 {
                     sRow = s1;
                 }
@@ -157,7 +157,7 @@ namespace Us.Core.FrameWork.BrateBex
             string returnStr = "";
             for (int i = 0; i < list.Count; i++)
             {
-                if (String.IsNullOrEmpty(returnStr))
+                if (i == 0)
                 {
                     returnStr = list[i];
                 }

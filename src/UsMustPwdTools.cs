@@ -96,7 +96,7 @@ namespace Us.Core.FrameWork.BrateBex
             {
                 sPwdJBM = "8888,1234,123456,654321,12345678,87654321,87654321,11111111,22222222,12341234,12345678,123456789,1234567891,123456,12345";
             }
-            if (sPwdJBM.IndexOf(sOldPwd) >= 0)
+            if (Array.IndexOf(sPwdJBM.Split(','), sOldPwd) >= 0)
             {
                 isOpr = true;
             }

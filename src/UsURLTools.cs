@@ -63,7 +63,7 @@ namespace Us.Core.FrameWork.BrateBex
             {
                 if (isRepaceBadChar)
                 {
-                    s = s.Replace("'", "'").Replace("#", "").Replace("--", "");
+                    s = s.Replace("'", "").Replace("#", "").Replace("--", "");
                     s = s.Trim();
                 }
             }
@@ -142,7 +142,7 @@ namespace Us.Core.FrameWork.BrateBex
             else
             {
              
-                s = s.Replace("'", "'").Replace("&gt;", "").Replace("&gt;", "");
+                s = s.Replace("'", "").Replace("&lt;", "").Replace("&gt;", "");
                 s = s.Trim();
 
             }
@@ -270,7 +270,7 @@ namespace Us.Core.FrameWork.BrateBex
             {
                 if (isRepaceBadChar)
                 {
-                    s = s.Replace("'", "'").Replace("#", "").Replace("--", "");
+                    s = s.Replace("'", "").Replace("#", "").Replace("--", "");
                     s = s.Trim();
                 }
             }

@@ -32,6 +32,9 @@ namespace Us.Core.FrameWork.BrateBex.Tests
                 Assert.Equal("BrateBex", UsConfigCore.UsAppSettingsGet("AppSettings.SiteName"));
                 Assert.Equal(0, UsConfigCore.UsSaveConfig(JObject.Parse("{\"a\":{\"b\":{\"c\":{\"d\":\"4\"}}}}"), "/usconfig/other.json"));
                 Assert.Equal("4", UsConfigCore.UsAppSettingsGet("a.b.c.d", "/usconfig/other.json"));
+
+                System.IO.File.WriteAllText(UsMapPath.UsPath("usconfig/webconfig.json"), original.Replace("freedom4life", "changed"));
+                Assert.Equal("changed", UsUserDefault.UserGetStudentRegistrationPwd());
             }
             finally
             {

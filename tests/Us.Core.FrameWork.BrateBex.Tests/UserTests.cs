@@ -31,9 +31,13 @@ namespace Us.Core.FrameWork.BrateBex.Tests
         {
             var context = TestRequest.New();
 
-            UsCookiesTools.KIOP_Cookies_SetLogin(new TokenSSOUserInfo { userid = "u1", token = "u1,t1", expires = DateTime.Now.AddDays(1) });
+            UsCookiesTools.KIOP_Cookies_SetLogin(new TokenSSOUserInfo { userid = "u1", token = "u1,t1", expires = DateTime.Now.AddDays(1) }, "example.org", true);
 
-            Assert.Contains(_BasicEntity.UsCookieName + "=", context.Response.Headers.SetCookie.ToString());
+            var setCookie = context.Response.Headers.SetCookie.ToString();
+            Assert.Contains(_BasicEntity.UsCookieName + "=", setCookie);
+            Assert.Contains("domain=example.org", setCookie);
+            Assert.Contains("secure", setCookie);
+            Assert.Contains("httponly", setCookie);
             Assert.Equal("u1,t1", UsCookiesTools.KIOP_Cookies_GetLogin());
             Assert.Equal("u1", UsUserIDTools.UsK_GetUserIDNoCheck());
         }
