@@ -223,12 +223,12 @@ namespace Us.Core.FrameWork.BrateBex
             {
                 sTextNow = GetCellValue(sheet.GetRow(i).GetCell(col));
                 // When the text changes, the run that just ended is merged when it spans more
-                // than one row. For rows 2 to 6 holding A, A, B, B, B this merges rows 2 to 3
-                // here and rows 4 to 6 after the loop.
+                // than one row and its text is not empty. For rows 2 to 6 holding A, A, B, B, B
+                // this merges rows 2 to 3 here and rows 4 to 6 after the loop.
                 if (sText != sTextNow)
                 {
                     var region = new CellRangeAddress(iTempStart, i - 1, col, col);
-                    if (i - 1 > iTempStart) sheet.AddMergedRegion(region);
+                    if (i - 1 > iTempStart && !string.IsNullOrEmpty(sText)) sheet.AddMergedRegion(region);
                     iTempStart = i;
                     sText = sTextNow;
                 }
@@ -335,9 +335,9 @@ namespace Us.Core.FrameWork.BrateBex
                 }
                 else
                 {
-                    // The Jet branch adds no Extended Properties.
                     sbconn.Append("Provider=Microsoft.Jet.OLEDB.4.0");
                     sbconn.Append(";");
+                    sbconn.Append("Extended Properties=\"Excel 8.0; HDR=YES; IMEX=1\";");
                 }
             }
             sbconn.Append("Data Source=");
@@ -374,9 +374,9 @@ namespace Us.Core.FrameWork.BrateBex
             {
                 sbconn.Append("Provider=Microsoft.Jet.OLEDB.4.0");
                 sbconn.Append(";");
-                // Under Jet, Extended Properties for Excel 8.0 are added only when ".xls" is not
+                // Under Jet, Extended Properties for Excel 8.0 are added only when ".xls" is
                 // found after the first character of the lowered path.
-                if (sPath.ToLower().IndexOf(".xls") <= 0)
+                if (sPath.ToLower().IndexOf(".xls") > 0)
                 {
                     sbconn.Append("Extended Properties=\"Excel 8.0; HDR=YES;");
                     sbconn.Append(" IMEX=1\";");
@@ -405,7 +405,7 @@ namespace Us.Core.FrameWork.BrateBex
             // Reads a worksheet into a DataTable. The query text is lowered before use, so every
             // part of it, table names included, is sent in lower case.
             var sConn = UsExcelConnStringGet(sExcelPath);
-            var myConn = new OleDbConnection(sConn);
+            using var myConn = new OleDbConnection(sConn);
 
             sSQL = sSQL.ToLower();
             // The bare word "select", in any case, reads the whole of the first table returned by
@@ -413,7 +413,7 @@ namespace Us.Core.FrameWork.BrateBex
             if (sSQL == "select")
             {
                 // The connection is opened only here, to read the schema; for other queries Fill
-                // opens and closes it itself.
+                // opens and closes it itself. It is disposed when the method returns.
                 if (myConn.State == ConnectionState.Broken || myConn.State == ConnectionState.Closed)
                 {
                     myConn.Open();
@@ -440,7 +440,7 @@ namespace Us.Core.FrameWork.BrateBex
         public void UsExcelToDataTable(string sSQL, string sExcelPath, ref DataTable dt)
         {
             var sConn = UsExcelConnStringGet(sExcelPath);
-            var myConn = new OleDbConnection(sConn);
+            using var myConn = new OleDbConnection(sConn);
 
             sSQL = sSQL.ToLower();
             // The word "select" alone, in any case, reads the first table listed by the schema
@@ -852,12 +852,11 @@ namespace Us.Core.FrameWork.BrateBex
                 // Starts from the current width in characters; NPOI stores width in 1/256 of a
                 // character.
                 var sizeToBe = (int)(ffSheet.GetColumnWidth(i) / 256d);
-                // Row 0 is skipped. Every row from 1 to LastRowNum must exist, because a null row
-                // is not checked.
+                // Row 0 is skipped, and so is any missing row from 1 to LastRowNum.
                 for (var rw = 1; rw <= ffSheet.LastRowNum; ++rw)
                 {
                     var row = ffSheet.GetRow(rw);
-                    var cell = row.GetCell(i);
+                    var cell = row?.GetCell(i);
                     if (cell != null)
                     {
                         var value = cell.ToString();
@@ -1412,7 +1411,7 @@ namespace Us.Core.FrameWork.BrateBex
             var anchor = new XSSFClientAnchor(0, 0, 0, 0, col1, row1, col2, row2);
             var xssfSimpleShape = patriarch.CreateSimpleShape(anchor);
             xssfSimpleShape.ShapeType = (int)NPOI.SS.UserModel.ShapeTypes.Line;
-            xssfSimpleShape.LineStyle = NPOI.SS.UserModel.LineStyle.None;
+            xssfSimpleShape.LineStyle = NPOI.SS.UserModel.LineStyle.Solid;
             xssfSimpleShape.LineWidth = 1.0;
             xssfSimpleShape.SetLineStyleColor(0, 0, 0);
         }

@@ -87,23 +87,22 @@ namespace Us.Core.FrameWork.BrateBex
                     IEnumerator rows = sheet.GetRowEnumerator();
                     dt.TableName = SheetName;
                     // The first row the enumerator returns becomes the header, even when physical
-                    // row zero is empty. The column count, however, is always taken from
-                    // GetRow(0).
+                    // row zero is empty, and gives the column count.
                     rows.MoveNext();
                     HSSFRow headerRow = (HSSFRow)rows.Current;
 
                     // LastCellNum is one past the last used cell, so a header such as A..E gives
-                    // five columns. GetRow(0) being null throws, and the error is logged.
-                    for (int j = 0; j < sheet.GetRow(0).LastCellNum; j++)
+                    // five columns.
+                    for (int j = 0; j < headerRow.LastCellNum; j++)
                     {
-                        if (headerRow.GetCell(j) != null)
+                        if (headerRow.GetCell(j) != null && !dt.Columns.Contains(headerRow.GetCell(j).ToString()))
                         {
                             dt.Columns.Add(headerRow.GetCell(j).ToString());
                         }
                         else
                         {
-                            // A blank header cell gets a generated name ending in its index, which
-                            // keeps column names unique for positional filling.
+                            // A blank or repeated header cell gets a generated name ending in its
+                            // index, which keeps column names unique for positional filling.
                             dt.Columns.Add(EncodedStrings.Get(unchecked(-21410628 - -1644870652) ^ 1623465978) + j.ToString());
                         }
                     }
@@ -112,9 +111,8 @@ namespace Us.Core.FrameWork.BrateBex
                         HSSFRow row = (HSSFRow)rows.Current;
 
                         DataRow dr = dt.NewRow();
-                        // A data row wider than the header throws on dr[i]. The exception stops
-                        // the whole read, and the rows already added are kept.
-                        for (int i = 0; i < row.LastCellNum; i++)
+                        // Cells to the right of the header's columns are not read.
+                        for (int i = 0; i < row.LastCellNum && i < dt.Columns.Count; i++)
                         {
                             ICell cell = row.GetCell(i);
 
@@ -169,9 +167,9 @@ namespace Us.Core.FrameWork.BrateBex
                     rows.MoveNext();
                     XSSFRow headerRow = (XSSFRow)rows.Current;
 
-                    for (int j = 0; j < sheet.GetRow(0).LastCellNum; j++)
+                    for (int j = 0; j < headerRow.LastCellNum; j++)
                     {
-                        if (headerRow.GetCell(j) != null)
+                        if (headerRow.GetCell(j) != null && !dt.Columns.Contains(headerRow.GetCell(j).ToString()))
                         {
                             dt.Columns.Add(headerRow.GetCell(j).ToString());
                         }
@@ -185,7 +183,7 @@ namespace Us.Core.FrameWork.BrateBex
                         XSSFRow row = (XSSFRow)rows.Current;
 
                         DataRow dr = dt.NewRow();
-                        for (int i = 0; i < row.LastCellNum; i++)
+                        for (int i = 0; i < row.LastCellNum && i < dt.Columns.Count; i++)
                         {
                             ICell cell = row.GetCell(i);
 
@@ -241,7 +239,8 @@ namespace Us.Core.FrameWork.BrateBex
 
 
                     // Each sheet becomes one table, named after its sheet and kept in workbook
-                    // order. A failure in any sheet leaves the sheets after it unread.
+                    // order; an empty sheet gives an empty table. A failure in any sheet leaves
+                    // the sheets after it unread.
                     for (int k = 0; k < commonWork.NumberOfSheets; k++)
                     {
 
@@ -249,12 +248,16 @@ namespace Us.Core.FrameWork.BrateBex
                         IEnumerator rows = sheet.GetRowEnumerator();
                         DataTable dt = new DataTable();
                         dt.TableName = commonWork.GetSheetName(k);
-                        rows.MoveNext();
+                        if (!rows.MoveNext())
+                        {
+                            ds.Tables.Add(dt);
+                            continue;
+                        }
                         HSSFRow headerRow = (HSSFRow)rows.Current;
 
-                        for (int j = 0; j < sheet.GetRow(0).LastCellNum; j++)
+                        for (int j = 0; j < headerRow.LastCellNum; j++)
                         {
-                            if (headerRow.GetCell(j) != null)
+                            if (headerRow.GetCell(j) != null && !dt.Columns.Contains(headerRow.GetCell(j).ToString()))
                             {
                                 dt.Columns.Add(headerRow.GetCell(j).ToString());
                             }
@@ -270,7 +273,7 @@ namespace Us.Core.FrameWork.BrateBex
                             headerRow = (HSSFRow)rows.Current;
 
                             DataRow dr = dt.NewRow();
-                            for (int i = 0; i < headerRow.LastCellNum; i++)
+                            for (int i = 0; i < headerRow.LastCellNum && i < dt.Columns.Count; i++)
                             {
                                 ICell cell = headerRow.GetCell(i);
 
@@ -321,12 +324,16 @@ namespace Us.Core.FrameWork.BrateBex
                         IEnumerator rows = sheet.GetRowEnumerator();
                         DataTable dt = new DataTable();
                         dt.TableName = commonWork.GetSheetName(k);
-                        rows.MoveNext();
+                        if (!rows.MoveNext())
+                        {
+                            ds.Tables.Add(dt);
+                            continue;
+                        }
                         XSSFRow headerRow = (XSSFRow)rows.Current;
 
-                        for (int j = 0; j < sheet.GetRow(0).LastCellNum; j++)
+                        for (int j = 0; j < headerRow.LastCellNum; j++)
                         {
-                            if (headerRow.GetCell(j) != null)
+                            if (headerRow.GetCell(j) != null && !dt.Columns.Contains(headerRow.GetCell(j).ToString()))
                             {
                                 dt.Columns.Add(headerRow.GetCell(j).ToString());
                             }
@@ -340,7 +347,7 @@ namespace Us.Core.FrameWork.BrateBex
                             headerRow = (XSSFRow)rows.Current;
 
                             DataRow dr = dt.NewRow();
-                            for (int i = 0; i < headerRow.LastCellNum; i++)
+                            for (int i = 0; i < headerRow.LastCellNum && i < dt.Columns.Count; i++)
                             {
                                 ICell cell = headerRow.GetCell(i);
 

@@ -15,7 +15,7 @@ namespace System.Data.OleDb
         public static readonly Guid Tables = new Guid("c8b52229-5cf3-11ce-ade5-00aa0044773d");
     }
 
-    public class OleDbConnection
+    public class OleDbConnection : IDisposable
     {
         public OleDbConnection(string connectionString)
         {
@@ -29,6 +29,11 @@ namespace System.Data.OleDb
         public void Open()
         {
             State = ConnectionState.Open;
+        }
+
+        public void Dispose()
+        {
+            State = ConnectionState.Closed;
         }
 
         /// <summary>

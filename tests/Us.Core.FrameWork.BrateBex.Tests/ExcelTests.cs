@@ -126,9 +126,9 @@ namespace Us.Core.FrameWork.BrateBex.Tests
             var regions = sheet.MergedRegions.Select(r => r.FormatAsString()).ToList();
             Assert.Equal(new[] { "B1:D1", "A1:A2", "A3:A5" }, regions);
 
-            var lone = Column("甲", "甲", "乙", "丙", "丙");
+            var lone = Column("", "", "乙", "丙", "丙");
             excel.UsExcelSetCellMergeText(lone, 0, 4, 0);
-            Assert.Equal(new[] { "A1:A2", "A4:A5" }, lone.MergedRegions.Select(r => r.FormatAsString()));
+            Assert.Equal(new[] { "A4:A5" }, lone.MergedRegions.Select(r => r.FormatAsString()));
         }
 
         [Fact]
@@ -155,6 +155,7 @@ namespace Us.Core.FrameWork.BrateBex.Tests
             var shapes = ((XSSFDrawing)sheet.CreateDrawingPatriarch()).GetShapes();
             Assert.Equal(2, shapes.OfType<XSSFPicture>().Count());
             Assert.Equal((int)ShapeTypes.Line, shapes.OfType<XSSFSimpleShape>().Single().ShapeType);
+            Assert.Equal(NPOI.OpenXmlFormats.Dml.ST_PresetLineDashVal.solid, shapes.OfType<XSSFSimpleShape>().Single().GetCTShape().spPr.ln.prstDash.val);
         }
 
         [Fact]
@@ -269,8 +270,8 @@ namespace Us.Core.FrameWork.BrateBex.Tests
             Assert.EndsWith("Data Source=" + UsMapPath.UsPath("up/a.xlsx"), UsExcel.UsExcelConnStringGet("up/a.xlsx"));
             var jet = UsExcel.UsExcelConnStringGet("/tmp/a.xls", true);
             Assert.Contains("Microsoft.Jet.OLEDB.4.0", jet);
-            Assert.DoesNotContain("Extended Properties", jet);
-            Assert.Contains("Excel 8.0", UsExcel.UsExcelConnStringGet("/tmp/a.csv", true));
+            Assert.Contains("Excel 8.0", jet);
+            Assert.DoesNotContain("Extended Properties", UsExcel.UsExcelConnStringGet("/tmp/a.csv", true));
         }
 
         [Fact]
