@@ -63,7 +63,7 @@ namespace Us.Core.FrameWork.BrateBex
 
             foreach (var s in sDic)
             {
-                 strJSON += UsConst.BrateBex_json_kh + s.Key.ToLower() + UsConst.BrateBex_json + s.Value + UsConst.BrateBex_json_end;
+                 strJSON += UsConst.BrateBex_json_kh + s.Key.ToLower() + UsConst.BrateBex_json + System.Web.HttpUtility.JavaScriptStringEncode(s.Value) + UsConst.BrateBex_json_end;
             }
             strJSON = strJSON.TrimEnd(UsConst.BrateBex_json_e.ToCharArray());
 
@@ -158,7 +158,7 @@ namespace Us.Core.FrameWork.BrateBex
             foreach (KeyValuePair<string, string> kvp in List)
             {
 
-                rtInfo += "\"" + kvp.Key + "\":\"" + kvp.Value + "\",";
+                rtInfo += "\"" + kvp.Key + "\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(kvp.Value) + "\",";
 
             }
 
@@ -361,7 +361,7 @@ namespace Us.Core.FrameWork.BrateBex
                         }
                         catch (Exception rs)
                         {
-
+                            UsKLogTools.E(pro.Name, rs);
                         }
                         break;
                     }
@@ -473,7 +473,7 @@ namespace Us.Core.FrameWork.BrateBex
                                 else if (sProValueType.IndexOf("decimal") >= 0 || sProValueType.IndexOf("single") >= 0)
                                 {
                                     decimal iVaue = Convert.ToDecimal(oValue);
-                                    pro.SetValue(entity, iVaue, null);
+                                    pro.SetValue(entity, sProValueType.IndexOf("single") >= 0 ? (object)(float)iVaue : iVaue, null);
                                 }
 
                                 //布尔
@@ -495,7 +495,7 @@ namespace Us.Core.FrameWork.BrateBex
                                 else if (sProValueType.IndexOf("date") >= 0)
                                 {
 
-                                    if (oValue.Ext_IsDBNull().IndexOf("-") < 0)
+                                    if (oValue.Ext_IsDBNull().Ext_ToDateTime() != DateTime.MinValue)
                                     {
 
                                         pro.SetValue(entity, oValue.Ext_IsDBNull().Ext_ToDateTime(), null);
@@ -516,7 +516,7 @@ namespace Us.Core.FrameWork.BrateBex
                         }
                         catch (Exception rs)
                         {
-
+                            UsKLogTools.E(pro.Name, rs);
                         }
                         break;
                     }
@@ -930,6 +930,7 @@ namespace Us.Core.FrameWork.BrateBex
                     {
                         string columnName = ((JProperty)jp).Name;
                         string columnValue = ((JProperty)jp).Value.ToString();
+                        if (!dataTable.Columns.Contains(columnName)) dataTable.Columns.Add(columnName);
                         dataRow[columnName] = columnValue;
                     }
                     dataTable.Rows.Add(dataRow);

@@ -28,23 +28,25 @@ namespace Us.Core.FrameWork.BrateBex.Tests
             public bool Active { get; set; }
             public string Name { get; set; }
             public string Tags { get; set; }
+            public float Ratio { get; set; }
+            public DateTime Day { get; set; }
         }
 
         [Fact]
         public void Object_and_extra_keys_make_one_valid_json_object()
         {
             var json = UsJSONTools.BrateBexObjectToJSON(new Person { sName = "张三", iAge = 18 },
-                new Dictionary<string, string> { ["Extra"] = "x", ["Other"] = "y" });
+                new Dictionary<string, string> { ["Extra"] = "x", ["Other"] = "y\"\\" });
 
             var jo = JObject.Parse(json);
             Assert.Equal("张三", (string)jo["name"]);
             Assert.Equal(18, (int)jo["age"]);
             Assert.Equal("x", (string)jo["extra"]);
-            Assert.Equal("y", (string)jo["other"]);
+            Assert.Equal("y\"\\", (string)jo["other"]);
             Assert.Equal("张三", (string)JObject.Parse(UsJSONTools.BrateBexObjectToJSON(new Person { sName = "张三" }))["name"]);
-            var merged = JObject.Parse(UsJSONTools.BrateBexObjectToJSON(new Person { sName = "a" }, new { sName = "b", sCity = "c" }));
+            var merged = JObject.Parse(UsJSONTools.BrateBexObjectToJSON(new Person { sName = "a" }, new { sName = "b", sCity = "c\"\n" }));
             Assert.Equal("a", (string)merged["name"]);
-            Assert.Equal("c", (string)merged["city"]);
+            Assert.Equal("c\"\n", (string)merged["city"]);
         }
 
         [Fact]
@@ -98,7 +100,8 @@ namespace Us.Core.FrameWork.BrateBex.Tests
         public void Dictionary_to_entity_by_full_name_converts_types()
         {
             var dict = JsonConvert.DeserializeObject<Dictionary<string, object>>(
-                "{\"age\":\"42\",\"score\":\"9.5\",\"active\":\"true\",\"name\":\" n \",\"tags\":[\"x\",\"y\"]}");
+                "{\"age\":\"42\",\"score\":\"9.5\",\"active\":\"true\",\"name\":\" n \",\"tags\":[\"x\",\"y\"],\"ratio\":\"1.5\"}");
+            dict["day"] = "2026-01-02";
 
             var t = (Typed)UsJSONTools.UsUserMVCToolsDictToEntityRTM(dict, new Typed(), new PaginationPage(), false);
 
@@ -107,6 +110,8 @@ namespace Us.Core.FrameWork.BrateBex.Tests
             Assert.True(t.Active);
             Assert.Equal("n", t.Name);
             Assert.Equal("x,y", t.Tags);
+            Assert.Equal(1.5f, t.Ratio);
+            Assert.Equal(new DateTime(2026, 1, 2), t.Day);
         }
 
         [Fact]
