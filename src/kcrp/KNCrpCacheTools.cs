@@ -22,7 +22,7 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
 				dt = UsKDateTools.Now()
 			};
 			// Check and insert are separate steps, so two concurrent first adds for one key can
-			// race and TryAdd keeps only the first item.
+			// race; GetOrAdd keeps one entry and each add sets its own item in it.
 			if (_cache.ContainsKey(item.key))
 			{
 				if (_cache[item.key].status.ContainsKey(item.vtype))
@@ -45,7 +45,7 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
 
 
 
-				_cache.TryAdd(item.key, xData);
+				_cache.GetOrAdd(item.key, xData).status[item.vtype] = cdata;
 
 			}
 

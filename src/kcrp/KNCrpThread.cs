@@ -201,7 +201,6 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
             // no matter what work_count says.
             maxConcurrency = 1; // 固定1
             countSemaphore = new System.Threading.SemaphoreSlim(maxConcurrency, maxConcurrency);
-            activeCountTasks = 0;
 
             countThread = new Thread(CountLoop)
             {
@@ -218,8 +217,8 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
         {
             isRunning = false;
             // Each worker may be blocked in WaitOne. Setting every signal wakes them so they can
-            // see isRunning false and leave. deleteFileThread only sleeps, so it exits within
-            // about 6 s.
+            // see isRunning false and leave. deleteFileThread sleeps in 500 ms slices, so it exits
+            // within about half a second.
             scanSignal.Set();
             uploadSignal.Set();
             countSignal.Set();
@@ -291,9 +290,8 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
             // 执行检查逻辑
             DateTime timeafter = UsKDateTools.Now();
             string currentDate = timeafter.ToString("yyyyMMdd");
-            // "mm" is minute-of-hour only, so schedule Time values must be two-digit minutes such
-            // as "05". The hour is not compared here.
-            string currentTime = timeafter.ToString("mm");
+            // Schedule Time values are hours and minutes, as FormatTime gives them ("HH:mm").
+            string currentTime = timeafter.ToString("HH:mm");
 
             List<HC_Schedule_Item> tempCopy;
             lock (scheduleLock)
@@ -311,9 +309,9 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
                 }
 
                 // ScanOnce runs at every aligned tick, twice a minute with the default 30, but
-                // Time only holds the minute. This key makes each date, minute and room fire once.
-                // For example, "20240105_15_R1" matches at both the :00 and the :30 scan, and only
-                // the first one queues the room.
+                // Time holds only the hour and minute. This key makes each date, time and room
+                // fire once. For example, "20240105_09:15_R1" matches at both the :00 and the :30
+                // scan, and only the first one queues the room.
                 string flagkey = item.Date + "_" + item.Time + "_" + item.RoomId;
                 lock (scheduleLock)
                 {
@@ -370,8 +368,8 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
                 try
                 {
                     // The old semaphore is replaced rather than resized, because SemaphoreSlim has
-                    // no way to change its maximum.
-                    screenshotSemaphore.Dispose();
+                    // no way to change its maximum. It is not disposed: captures still running
+                    // release the one they waited on.
                     screenshotSemaphore = new SemaphoreSlim(maxCount);
                     KCrpRunTools.KSceenShot_Log($"并发线程数量已设为:{maxCount}");
                 }
@@ -437,7 +435,8 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
                                 waitroomidlist.Remove(rkey);
                         }
                         // 1. 等待信号量（并发控制）
-                        screenshotSemaphore.Wait();
+                        var semaphore = screenshotSemaphore;
+                        semaphore.Wait();
 
                         var task = Task.Run(async () =>
                         {
@@ -464,7 +463,7 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
                             finally
                             {
                                 // 释放信号量，允许后续任务
-                                screenshotSemaphore.Release();
+                                semaphore.Release();
                             }
                         });
                         tasks.Add(task);
@@ -524,7 +523,12 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
                     KCrpRunTools.KSceenShot_Log(MethodBase.GetCurrentMethod().Name + "Handle Thread Error: " + ex.Message);
                 }
                 // 重置状态为未触发，等待下一次 Set
+                // Rooms queued while the batch ran set it again, so they are not left waiting.
                 scanSignal.Reset();
+                lock (waitRoomLock)
+                {
+                    if (waitroomidlist.Count > 0) { scanSignal.Set(); }
+                }
             }
             KCrpRunTools.KSceenShot_Log(MethodBase.GetCurrentMethod().Name + "调度器已结束");
         }
@@ -602,10 +606,11 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
                         // The slot is taken before checking isRunning. If a stop happened while
                         // waiting, the slot is given back and the item is put back on the queue,
                         // so it is not lost.
-                        countSemaphore.Wait();
+                        var semaphore = countSemaphore;
+                        semaphore.Wait();
                         if (!isRunning)
                         {
-                            countSemaphore.Release();
+                            semaphore.Release();
                             waitcountlist.Enqueue(currentItem);
                             break;
                         }
@@ -626,7 +631,7 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
                                 // Removal runs whether processing succeeded or threw, so a failed
                                 // key never blocks later responses with that key.
                                 waitcountkey.TryRemove(currentItem.key, out _);
-                                countSemaphore.Release();
+                                semaphore.Release();
                                 Interlocked.Decrement(ref activeCountTasks);
                             }
                         });
@@ -780,7 +785,7 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
                 {
                     Console.WriteLine(MethodBase.GetCurrentMethod().Name + "Error:" + ex.Message);
                 }
-                Thread.Sleep(6000);
+                for (int i = 0; i < 12 && isRunning; i++) { Thread.Sleep(500); }
             }
             KCrpRunTools.KSceenShot_Log(MethodBase.GetCurrentMethod().Name + "已结束");
         }

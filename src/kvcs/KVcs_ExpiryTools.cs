@@ -87,10 +87,10 @@ namespace Us.Core.FrameWork.BrateBex.kvcs
                     .Select(kvp => kvp.Key)
                     .ToList();
 
-                // A publisher refreshed after the snapshot can still be removed here, because
-                // TryRemove does not recheck the expiry.
+                // A publisher refreshed after the snapshot is kept: the expiry is checked again.
                 foreach (var key in expiredKeys)
                 {
+                    if (PublisherExpiry.TryGetValue(key, out var expiry) && expiry >= now) continue;
                     PublisherClients.TryRemove(key, out _);
                     PublisherExpiry.TryRemove(key, out _);
                 }

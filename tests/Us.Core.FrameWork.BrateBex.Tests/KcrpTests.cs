@@ -205,6 +205,46 @@ namespace Us.Core.FrameWork.BrateBex.Tests
         }
 
         [Fact]
+        public async Task Rooms_queued_while_a_capture_runs_are_taken_after_it()
+        {
+            var config = TwoRooms();
+            var slow = Path.Combine(TestRequest.TempDir(), "slow.png");
+            Process.Start("mkfifo", slow).WaitForExit();
+            config.videolist[1].url = slow;
+            await KCrpTools.kiop_config(config);
+            KNCrp_Config Once(string room) => new KNCrp_Config
+            {
+                server_is_run = 1,
+                is_start_run_once = 1,
+                work_count = 1,
+                disk_totalspace = 10,
+                times = new List<KNCrp_Config_Time> { new KNCrp_Config_Time { room = new List<KNCrp_Config_Room> { new KNCrp_Config_Room { roomId = room } } } }
+            };
+            try
+            {
+                KNCrpSetConfigTools.SetRoomInfo(Once("r1"));
+                // Opening the camera for writing waits until the capture of r1 reads it.
+                using (var camera = await Task.Run(() => new FileStream(slow, FileMode.Open, FileAccess.Write)).WaitAsync(TimeSpan.FromSeconds(20)))
+                {
+                    KNCrpThread.StartRunOnce(Once("r2"));
+                    camera.Write(File.ReadAllBytes(Camera("smptebars")));
+                }
+
+                var deadline = DateTime.Now.AddSeconds(40);
+                while (_platform.Received.Count < 2 && DateTime.Now < deadline)
+                {
+                    await Task.Delay(200);
+                }
+            }
+            finally
+            {
+                KNCrpSetConfigTools.SetRoomInfo(new KNCrp_Config { server_is_run = 0, disk_totalspace = 10 });
+            }
+
+            Assert.Equal(new[] { "r1", "r2" }, _platform.Received.Select(r => (string)r.item["room_id"]).OrderBy(s => s));
+        }
+
+        [Fact]
         public void Schedule_parsing_keeps_each_room_date_and_chosen_time()
         {
             var config = new KNCrp_Config
