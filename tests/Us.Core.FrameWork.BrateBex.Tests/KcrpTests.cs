@@ -64,6 +64,26 @@ namespace Us.Core.FrameWork.BrateBex.Tests
             };
         }
 
+        /// <summary>
+        /// Starts the service, waits up to 40 s for two uploads, then stops the service.
+        /// </summary>
+        private async Task RunServiceUntilTwoUploads(Func<Task> start)
+        {
+            try
+            {
+                await start();
+                var deadline = DateTime.Now.AddSeconds(40);
+                while (_platform.Received.Count < 2 && DateTime.Now < deadline)
+                {
+                    await Task.Delay(200);
+                }
+            }
+            finally
+            {
+                KNCrpSetConfigTools.SetRoomInfo(new KNCrp_Config { server_is_run = 0, disk_totalspace = 10 });
+            }
+        }
+
         [Fact]
         public async Task Kiop_config_saves_rooms_with_their_cameras()
         {
@@ -180,20 +200,7 @@ namespace Us.Core.FrameWork.BrateBex.Tests
                     }
                 }
             };
-            try
-            {
-                KNCrpSetConfigTools.SetRoomInfo(config);
-
-                var deadline = DateTime.Now.AddSeconds(40);
-                while (_platform.Received.Count < 2 && DateTime.Now < deadline)
-                {
-                    await Task.Delay(200);
-                }
-            }
-            finally
-            {
-                KNCrpSetConfigTools.SetRoomInfo(new KNCrp_Config { server_is_run = 0, disk_totalspace = 10 });
-            }
+            await RunServiceUntilTwoUploads(async () => KNCrpSetConfigTools.SetRoomInfo(config));
 
             var received = _platform.Received;
             Assert.Equal(new[] { "r1", "r2" }, received.Select(r => (string)r.item["room_id"]).OrderBy(s => s));
@@ -220,26 +227,14 @@ namespace Us.Core.FrameWork.BrateBex.Tests
                 disk_totalspace = 10,
                 times = new List<KNCrp_Config_Time> { new KNCrp_Config_Time { room = new List<KNCrp_Config_Room> { new KNCrp_Config_Room { roomId = room } } } }
             };
-            try
+            await RunServiceUntilTwoUploads(async () =>
             {
                 KNCrpSetConfigTools.SetRoomInfo(Once("r1"));
                 // Opening the camera for writing waits until the capture of r1 reads it.
-                using (var camera = await Task.Run(() => new FileStream(slow, FileMode.Open, FileAccess.Write)).WaitAsync(TimeSpan.FromSeconds(20)))
-                {
-                    KNCrpThread.StartRunOnce(Once("r2"));
-                    camera.Write(File.ReadAllBytes(Camera("smptebars")));
-                }
-
-                var deadline = DateTime.Now.AddSeconds(40);
-                while (_platform.Received.Count < 2 && DateTime.Now < deadline)
-                {
-                    await Task.Delay(200);
-                }
-            }
-            finally
-            {
-                KNCrpSetConfigTools.SetRoomInfo(new KNCrp_Config { server_is_run = 0, disk_totalspace = 10 });
-            }
+                using var camera = await Task.Run(() => new FileStream(slow, FileMode.Open, FileAccess.Write)).WaitAsync(TimeSpan.FromSeconds(20));
+                KNCrpThread.StartRunOnce(Once("r2"));
+                camera.Write(File.ReadAllBytes(Camera("smptebars")));
+            });
 
             Assert.Equal(new[] { "r1", "r2" }, _platform.Received.Select(r => (string)r.item["room_id"]).OrderBy(s => s));
         }
