@@ -116,7 +116,7 @@ namespace Us.Core.FrameWork.BrateBex
         {
             if (!String.IsNullOrEmpty(sValue))
             {
-                sValue = sValue.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r\n", "").Replace("\n", "\\n").Replace("\r", "\\r");
+                sValue = System.Web.HttpUtility.JavaScriptStringEncode(sValue.Replace("\r\n", ""));
 
             }
             return sValue;
