@@ -163,7 +163,7 @@ namespace Us.Core.FrameWork.BrateBex
         }
 
         /// <summary>
-        /// The first test needs root to end in a separator, as it does after line 82, so a sibling
+        /// The first test needs root to end in a separator, as it does once UnZip has added its "/", so a sibling
         /// such as "out2" does not match "out/". The second test accepts the root itself, with or
         /// without a trailing separator.
         /// </summary>
