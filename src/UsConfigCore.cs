@@ -21,7 +21,7 @@ namespace Us.Core.FrameWork.BrateBex
         {
 
             string sRet = "";
-            string jsonContent = ((KAPIResult_Basic)UsKFileTools.UsFileReadVirtual(sPath, null)).msg;
+            string jsonContent = UsKFileTools.UsFileReadVirtual(sPath, null).msg;
             JObject jsonObj = JObject.Parse(jsonContent);
             //将带有级别的key值分份，然后根据顺序依次读取
             var rates = sKey.Split(".".ToCharArray());
@@ -57,7 +57,7 @@ namespace Us.Core.FrameWork.BrateBex
         public static int UsAppSettingsSet(string sKey, string sValue, string sPath = "/usconfig/webconfig.json")
         {
 
-            string jsonContent = ((KAPIResult_Basic)UsKFileTools.UsFileReadVirtual(sPath, null)).msg;
+            string jsonContent = UsKFileTools.UsFileReadVirtual(sPath, null).msg;
             JObject jsonObj = JObject.Parse(jsonContent);
 
             try
@@ -82,7 +82,7 @@ namespace Us.Core.FrameWork.BrateBex
             string output = "";
             output = JsonConvert.SerializeObject(json);
             output = ConvertJsonString(output);
-            iRet = ((KAPIResult_Basic)UsKFileTools.UsFileWriteVirtual(sPath, output)).result;
+            iRet = UsKFileTools.UsFileWriteVirtual(sPath, output).result;
             return iRet;
         }
 

@@ -649,7 +649,7 @@ namespace Us.Core.FrameWork.BrateBex
             {
                 iRowStart++;
                 sheet.CreateRow(iRowStart);
-                sheet.GetRow(iRowStart).Height = (short)ExcelPath.ExcelHeightTitle;
+                sheet.GetRow(iRowStart).Height = ExcelPath.ExcelHeightTitle;
                 sheet.GetRow(iRowStart).CreateCell(0).SetCellValue(uExcel.sTitle);
                 sheet.GetRow(iRowStart).GetCell(0).CellStyle = CellStyleTitle;
 
@@ -663,7 +663,7 @@ namespace Us.Core.FrameWork.BrateBex
             {
                 iRowStart++;
                 sheet.CreateRow(iRowStart);
-                sheet.GetRow(iRowStart).Height = (short)ExcelPath.ExcelHeightTitleChild;
+                sheet.GetRow(iRowStart).Height = ExcelPath.ExcelHeightTitleChild;
                 sheet.GetRow(iRowStart).CreateCell(0).SetCellValue(uExcel.sTitleSub);
                 sheet.GetRow(iRowStart).GetCell(0).CellStyle = CellStyleTitleChild;
                 UsExcelSetCellMerge(sheet, iRowStart, iRowStart, 0, iColumnCount - 1);//合并到四行标题
@@ -693,7 +693,7 @@ namespace Us.Core.FrameWork.BrateBex
                 iRowStart++;
                 sheet.CreateRow(iRowStart);
                 // Row height 560 is in twentieths of a point, so 28 points.
-                sheet.GetRow(iRowStart).Height = (short)560;
+                sheet.GetRow(iRowStart).Height = 560;
                 for (var i = 0; i < aColumn.Length; i++)
                 {
                     var sItem = aColumn[i];
@@ -705,13 +705,13 @@ namespace Us.Core.FrameWork.BrateBex
                         // widths are in 1/256 of a character. "12" gives 3072. The width list
                         // needs at least as many entries as the title list, and text that is not
                         // an integer gives width 0.
-                        sheet.SetColumnWidth(i, (int)(ExtExcelToInt(ArraySize[i]) * 256));
+                        sheet.SetColumnWidth(i, ExtExcelToInt(ArraySize[i]) * 256);
                     }
                     else
                     {
                         // Without a width list each header column starts at 4 characters;
                         // UsAutoWidth below widens it.
-                        sheet.SetColumnWidth(i, (int)(4 * 256));
+                        sheet.SetColumnWidth(i, 4 * 256);
                     }
                     sheet.GetRow(iRowStart).GetCell(i).CellStyle = CellStyleRowHeadTitle;
                 }
@@ -729,7 +729,7 @@ namespace Us.Core.FrameWork.BrateBex
                 {
                     iRowStart++;
                     sheet.CreateRow(iRowStart);
-                    sheet.GetRow(iRowStart).Height = (short)560;
+                    sheet.GetRow(iRowStart).Height = 560;
                     for (var j = 0; j < aCell.Length; j++)
                     {
                         var itemText = "";
@@ -777,7 +777,7 @@ namespace Us.Core.FrameWork.BrateBex
                 {
                     iRowStart++;
                     sheet.CreateRow(iRowStart);
-                    sheet.GetRow(iRowStart).Height = (short)560;
+                    sheet.GetRow(iRowStart).Height = 560;
                     for (var j = 0; j < dt.Columns.Count; j++)
                     {
 
@@ -1130,7 +1130,7 @@ namespace Us.Core.FrameWork.BrateBex
             {
                 iRowStart++;
                 sheet.CreateRow(iRowStart);
-                sheet.GetRow(iRowStart).Height = (short)ExcelPath.ExcelHeightTitle;
+                sheet.GetRow(iRowStart).Height = ExcelPath.ExcelHeightTitle;
                 sheet.GetRow(iRowStart).CreateCell(0).SetCellValue(uExcel.sTitle);
                 sheet.GetRow(iRowStart).GetCell(0).CellStyle = CellStyleTitle;
 
@@ -1142,7 +1142,7 @@ namespace Us.Core.FrameWork.BrateBex
             {
                 iRowStart++;
                 sheet.CreateRow(iRowStart);
-                sheet.GetRow(iRowStart).Height = (short)ExcelPath.ExcelHeightTitleChild;
+                sheet.GetRow(iRowStart).Height = ExcelPath.ExcelHeightTitleChild;
                 sheet.GetRow(iRowStart).CreateCell(0).SetCellValue(uExcel.sTitleSub);
                 sheet.GetRow(iRowStart).GetCell(0).CellStyle = CellStyleTitleChild;
                 UsExcelSetCellMerge(sheet, iRowStart, iRowStart, 0, iColumnCount - 1);//合并到四行标题
@@ -1167,7 +1167,7 @@ namespace Us.Core.FrameWork.BrateBex
                 var aColumn = uExcel.sExcelTitleKey.Split(',');
                 iRowStart++;
                 sheet.CreateRow(iRowStart);
-                sheet.GetRow(iRowStart).Height = (short)560;
+                sheet.GetRow(iRowStart).Height = 560;
                 for (var i = 0; i < aColumn.Length; i++)
                 {
                     var sItem = aColumn[i];
@@ -1177,11 +1177,11 @@ namespace Us.Core.FrameWork.BrateBex
                     {
                         // Width entries are characters times 256; the width list needs an entry
                         // for each title column.
-                        sheet.SetColumnWidth(i, (int)((ExtExcelToInt(ArraySize[i])) * 256));
+                        sheet.SetColumnWidth(i, ExtExcelToInt(ArraySize[i]) * 256);
                     }
                     else
                     {
-                        sheet.SetColumnWidth(i, (int)(4 * 256));
+                        sheet.SetColumnWidth(i, 4 * 256);
                     }
                     sheet.GetRow(iRowStart).GetCell(i).CellStyle = CellStyleRowHeadTitle;
                 }
@@ -1199,7 +1199,7 @@ namespace Us.Core.FrameWork.BrateBex
                 {
                     iRowStart++;
                     sheet.CreateRow(iRowStart);
-                    sheet.GetRow(iRowStart).Height = (short)560;
+                    sheet.GetRow(iRowStart).Height = 560;
                     for (var j = 0; j < aColumn.Length; j++)
                     {
                         var itemText = "";
@@ -1241,7 +1241,7 @@ namespace Us.Core.FrameWork.BrateBex
                 {
                     iRowStart++;
                     sheet.CreateRow(iRowStart);
-                    sheet.GetRow(iRowStart).Height = (short)560;
+                    sheet.GetRow(iRowStart).Height = 560;
                     for (var j = 0; j < dt.Columns.Count; j++)
                     {
 
@@ -1464,9 +1464,9 @@ namespace Us.Core.FrameWork.BrateBex
             {
                 fontname = rtJson.fontname,
                 fontsize = (short)rtJson.fontsize,
-                fontbold = rtJson.isbold == "true" ? true : false,
+                fontbold = rtJson.isbold == "true",
                 Height = (short)rtJson.cellheight,
-                isBorder = rtJson.isborder == "true" ? true : false,
+                isBorder = rtJson.isborder == "true",
                 halignment = rtJson.halignment
             });
             //CL内容行(其实除开header外都算)
@@ -1476,9 +1476,9 @@ namespace Us.Core.FrameWork.BrateBex
             {
                 fontname = rtJson.fontname,
                 fontsize = (short)rtJson.fontsize,
-                fontbold = rtJson.isbold == "true" ? true : false,
+                fontbold = rtJson.isbold == "true",
                 Height = (short)rtJson.cellheight,
-                isBorder = rtJson.isborder == "true" ? true : false,
+                isBorder = rtJson.isborder == "true",
                 halignment = rtJson.halignment
             });
             //CL状态bar
@@ -1488,9 +1488,9 @@ namespace Us.Core.FrameWork.BrateBex
             {
                 fontname = rtJson.fontname,
                 fontsize = (short)rtJson.fontsize,
-                fontbold = rtJson.isbold == "true" ? true : false,
+                fontbold = rtJson.isbold == "true",
                 Height = (short)rtJson.cellheight,
-                isBorder = rtJson.isborder == "true" ? true : false,
+                isBorder = rtJson.isborder == "true",
                 halignment = rtJson.halignment
             });
 
@@ -1501,9 +1501,9 @@ namespace Us.Core.FrameWork.BrateBex
             {
                 fontname = rtJson.fontname,
                 fontsize = (short)rtJson.fontsize,
-                fontbold = rtJson.isbold == "true" ? true : false,
+                fontbold = rtJson.isbold == "true",
                 Height = (short)rtJson.cellheight,
-                isBorder = rtJson.isborder == "true" ? true : false,
+                isBorder = rtJson.isborder == "true",
                 halignment = rtJson.halignment
 
             });
@@ -1514,9 +1514,9 @@ namespace Us.Core.FrameWork.BrateBex
             {
                 fontname = rtJson.fontname,
                 fontsize = (short)rtJson.fontsize,
-                fontbold = rtJson.isbold == "true" ? true : false,
+                fontbold = rtJson.isbold == "true",
                 Height = (short)rtJson.cellheight,
-                isBorder = rtJson.isborder == "true" ? true : false,
+                isBorder = rtJson.isborder == "true",
                 halignment = rtJson.halignment
             });
             // Every out parameter is assigned only after all five styles are built, so a JSON

@@ -621,7 +621,7 @@ namespace Us.Core.FrameWork.BrateBex
         {
 
             string sValue = "";
-            if ((object)jobj.Property(sKey) != null)
+            if (jobj.Property(sKey) != null)
             {
                 sValue = jobj[sKey].ToString();
             }

@@ -407,7 +407,7 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
 
                     while (isRunning)
                     {
-                        var roomInfo = (HC_Run_RoomInfo)null;
+                        HC_Run_RoomInfo roomInfo = null;
                         string rkey = null;
                         lock (waitRoomLock)
                         {
