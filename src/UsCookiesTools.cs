@@ -125,7 +125,7 @@ namespace Us.Core.FrameWork.BrateBex
                 }
 
             }
-            return sRet; ;
+            return sRet;
         }
 
     }

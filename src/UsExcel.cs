@@ -718,7 +718,6 @@ namespace Us.Core.FrameWork.BrateBex
             }
             #endregion
             #region 4.1.1.1标签页 数据
-            var row = dt.Rows.Count;
             var col = dt.Columns.Count;
             // A comma list of column names picks and orders the cells; an empty entry writes an
             // empty cell in that position, and a name not in dt throws.
@@ -1188,7 +1187,6 @@ namespace Us.Core.FrameWork.BrateBex
             }
             #endregion
             #region 4.1.1.1标签页 数据
-            var row = dt.Rows.Count;
             var col = dt.Columns.Count;
             // Value keys select and order DataTable columns; an empty key gives an empty cell.
             if (uExcel.sExcelValueKey != "")//使用KEY转数据
@@ -1339,7 +1337,7 @@ namespace Us.Core.FrameWork.BrateBex
                 // followed by the start column, start row, end column and end row.
                 var anchor = new XSSFClientAnchor(100, 100, 100, 50, col, row, col2, row2);
 
-                var pict = (XSSFPicture)patriarch.CreatePicture(anchor, picture_idx);
+                patriarch.CreatePicture(anchor, picture_idx);
 
             }
             catch (Exception ex)
@@ -1383,7 +1381,7 @@ namespace Us.Core.FrameWork.BrateBex
                 var picture_idx = workbook.AddPicture(bytes, PictureType.PNG);
                 var patriarch = (XSSFDrawing)sheet.CreateDrawingPatriarch();
                 var anchor = new XSSFClientAnchor(100, 100, 100, 50, col, row, col2, row2);
-                var pict = (XSSFPicture)patriarch.CreatePicture(anchor, picture_idx);
+                patriarch.CreatePicture(anchor, picture_idx);
             }
             catch (Exception ex)
             {
@@ -1613,7 +1611,6 @@ namespace Us.Core.FrameWork.BrateBex
         {
             var cellstyle = XSSFWorkbook.CreateCellStyle();
             cellstyle.CloneStyleFrom(CellStyleRowLine.CellStyle);
-            var _font = cellstyle.GetFont(XSSFWorkbook);
             // Rotation -90 turns the text vertically; the copy keeps the source's font and
             // borders.
             cellstyle.Rotation = -90;

@@ -133,7 +133,7 @@ namespace Us.Core.FrameWork.BrateBex
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 DataRow dr = dt.Rows[i];
-                String s1 = dr[drowkey].Ext_IsDBNull(); ;
+                String s1 = dr[drowkey].Ext_IsDBNull();
                 if (i == 0)
                 {
                     sRow = s1;

@@ -13,10 +13,8 @@ using System.Data;
 using Us.Core.FrameWork.Resources;
 
 using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 using Microsoft.AspNetCore.Http;
-using Newtonsoft.Json.Serialization;
 
 using System.Text.Json;
 
@@ -40,18 +38,7 @@ namespace Us.Core.FrameWork.BrateBex
         public static string BrateBexObjectToJSON(object obj,Dictionary<string,string> sDic)
         {
             string strJSON = "";
-            #region 枚举返回
-
-            IsoDateTimeConverter timeFormat = new IsoDateTimeConverter { DateTimeFormat = UsDateToolsFormatStr.yyyy_MM_dd_HH_mm_ss };
-
-            string sJSON = JsonConvert.SerializeObject(obj, Formatting.Indented, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
-
-            #endregion
-
-
             #region BrateBex 类型输出
-
-            LowercaseLeftContractResolver cjk = new LowercaseLeftContractResolver();
 
             JsonSerializerSettings jsonsettings = new JsonSerializerSettings();
             jsonsettings.ContractResolver = new LowercaseLeftContractResolver();
@@ -84,16 +71,7 @@ namespace Us.Core.FrameWork.BrateBex
         /// <returns></returns>
         public static string BrateBexObjectToJSON(object obj)
         {
-            #region 枚举返回
-
-            IsoDateTimeConverter timeFormat = new IsoDateTimeConverter { DateTimeFormat = UsDateToolsFormatStr.yyyy_MM_dd_HH_mm_ss };
-
-            string sJSON = JsonConvert.SerializeObject(obj, Formatting.Indented, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
-            #endregion
-
             #region BrateBex 类型输出
-
-            LowercaseLeftContractResolver cjk = new LowercaseLeftContractResolver();
 
             JsonSerializerSettings jsonsettings = new JsonSerializerSettings();
             jsonsettings.ContractResolver = new LowercaseLeftContractResolver();
@@ -325,7 +303,7 @@ namespace Us.Core.FrameWork.BrateBex
         public static object UsUserMVCToolsDictToEntity(Dictionary<String, Object> dictObj, object entity, PaginationPage pPage, bool isXss)
         {
 
-            Type t = entity.GetType(); ;
+            Type t = entity.GetType();
             string sKey = "";
 
             //遍历实体，通过实体名称在dic中键值
@@ -423,9 +401,8 @@ namespace Us.Core.FrameWork.BrateBex
         public static object UsUserMVCToolsDictToEntityRTM(Dictionary<String, Object> dictObj, object entity, PaginationPage pPage, bool isXss)
         {
 
-            Type t = entity.GetType(); ;
+            Type t = entity.GetType();
             string sKey = "";
-            string sItemValueType = "";
 
             //遍历实体，通过实体名称在dic中键值
             for (int i = 0; i < t.GetProperties().Length; i++)
@@ -444,8 +421,6 @@ namespace Us.Core.FrameWork.BrateBex
                     {
                         try
                         {
-                            sItemValueType = kvp.Value.GetType().Name.ToLower();
-
                             if (UsJSONArrayValue(kvp.Value, pro, entity))
                             {
 
@@ -645,8 +620,6 @@ namespace Us.Core.FrameWork.BrateBex
 
             Dictionary<string, object> dictRequest = new Dictionary<string, object>();
             if (!HttpMethods.IsPost(Request.Method)) return dictRequest;
-
-            string sPath = Request.Path.ToString().ToLower();
 
             #region 赋值全局返回json
 
@@ -892,9 +865,7 @@ namespace Us.Core.FrameWork.BrateBex
         public static void UsUserMVCToolsDictToEntity_NoLeft(string sJSON, object entity, bool isXss = false)
         {
 
-            Dictionary<String, Object> dictObj = new Dictionary<String, Object>();
-
-            dictObj = JsonConvert.DeserializeObject<Dictionary<String, Object>>(sJSON);
+            Dictionary<String, Object> dictObj = JsonConvert.DeserializeObject<Dictionary<String, Object>>(sJSON);
 
             UsUserMVCToolsDictToEntity(dictObj, entity, null, isXss);
 
@@ -910,7 +881,6 @@ namespace Us.Core.FrameWork.BrateBex
             if (jsonArray != null && jsonArray.Count > 0)
             {
 
-                StringBuilder builder = new StringBuilder();
                 //注意是object类型
                 DataTable dataTable = new DataTable();
                 //use the first row to add columns to DataTable.
@@ -918,7 +888,6 @@ namespace Us.Core.FrameWork.BrateBex
                 foreach (JToken t in o.AsEnumerable<JToken>())
                 {
                     String columnName = ((JProperty)t).Name;
-                    builder.Append(columnName + "	");
                     dataTable.Columns.Add(columnName);
                 }
                 //Adding the Rows
@@ -1020,8 +989,6 @@ namespace Us.Core.FrameWork.BrateBex
         public static string UsReturnAPIResult(APIResult r,string sModeInfo)
         {
 
-            APIResult api = new APIResult();
-            string rtJSON = "";
 
             if (r.result == 0)
             { sModeInfo = sModeInfo + KRS_Common.HTML_Success; }
@@ -1040,8 +1007,6 @@ namespace Us.Core.FrameWork.BrateBex
 
             }
 
-            api.result = r.result;
-            api.msg = sModeInfo;
 
             r.msg = sModeInfo;
 

@@ -13,8 +13,6 @@ namespace Us.Core.FrameWork.BrateBex
     [System.ComponentModel.Description("获取系统Mapth路径，HttpContext.Current可能是NULL，因此增加HttpRuntime.AppDomainAppPath")]
     public class UsMapPath
     {
-        readonly HttpContext context;
-
         public static String UsPath(String sPath)
         {
             var baseDir = AppContext.BaseDirectory;

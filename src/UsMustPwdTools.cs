@@ -60,7 +60,6 @@ namespace Us.Core.FrameWork.BrateBex
             if (isOpr)
             {
                 UserMustCheckPwdKey(isOpr);
-                String ss = "";
                 if(!String.IsNullOrEmpty(sGoURL))
                 {
                     sGoURL = _UserMustCheckPwdGo;

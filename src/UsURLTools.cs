@@ -92,7 +92,7 @@ namespace Us.Core.FrameWork.BrateBex
                     {
                         pInfo.SetValue(entity, sVal.Trim(), null);
                     }
-                    catch (Exception e) { }
+                    catch { }
                 }
             }
             return entity;
@@ -168,7 +168,7 @@ namespace Us.Core.FrameWork.BrateBex
             String sCURL;
             String sCHost;
             sCURL = UsHttpContext.Current.Request.Scheme;
-            sCHost = UsHttpContext.Current.Request.Host.Value; ;
+            sCHost = UsHttpContext.Current.Request.Host.Value;
             return sCURL + "://" + sCHost;
         }
 

@@ -13,32 +13,28 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
 
 		public static async Task<APIResult> kiop_config(KRtspServerConfig_Odata_CRP config)
 		{
-			APIResult b = await KCrpConfigTools.SaveConfig(config);
-			return b;
+			return await KCrpConfigTools.SaveConfig(config);
 		}
 
 
 
 		public static async Task<APIResult> screenshot(KCrpEntity_Response item)
 		{
-			APIResult b =await KCrpRunTools.KSceenShotIn(item);
-			return b;
+			return await KCrpRunTools.KSceenShotIn(item);
 		}
 
 
 
 		public static async Task<APIResult> screenshot_count(KCrpEntity_Response item)
 		{
-			APIResult b = await KCrpRunTools.KSceenShot_CountIn(item);
-			return b;
+			return await KCrpRunTools.KSceenShot_CountIn(item);
 		}
 
 
 
 		public static async Task<APIResult> screenshot_count_file(KCrpEntity_Response item)
 		{
-			APIResult b = await KCrpRunTools.KSceenShot_CountIn_File(item);
-			return b;
+			return await KCrpRunTools.KSceenShot_CountIn_File(item);
 		}
 
 

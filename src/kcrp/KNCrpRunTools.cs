@@ -24,15 +24,7 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
         /// </summary>
         public static async Task KSceenShotIn(HC_Run_RoomInfo roominfo)
         {
-            try
-            {
-                UsKThreadPoolTools.QueueUserWorkItem(new WaitCallback(RunMethodUploadHCScreenshot), roominfo);
-            }
-            catch (Exception e)
-            {
-                throw;
-            }
-
+            UsKThreadPoolTools.QueueUserWorkItem(new WaitCallback(RunMethodUploadHCScreenshot), roominfo);
         }
 
         /// <summary>
@@ -190,10 +182,8 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
 
                 if (r2.result == 0)
                 {
-                    var r3 = r2.result == 0 ? "成功" : "失败";
-
                     // Only the first item is logged, and only after a successful post.
-                    UsKLogTools.D($"截图内容:{r3}-房间号:{roominfo[0].room_id}-次数:{roominfo[0].count}");
+                    UsKLogTools.D($"截图内容:成功-房间号:{roominfo[0].room_id}-次数:{roominfo[0].count}");
 
                     break;
                 }

@@ -77,7 +77,7 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
             StopThreads();
 
             // 刷新线程数据，重新启动线程
-            KCrpRunTools.KSceenShot_Log($"线程启动状态:{config.server_is_run}"); ;
+            KCrpRunTools.KSceenShot_Log($"线程启动状态:{config.server_is_run}");
             // Data has already been cleared and threads stopped, so a config with server_is_run
             // other than 1 leaves nothing scheduled or running.
             if (config.server_is_run != 1) { return; }
