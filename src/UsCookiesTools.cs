@@ -79,20 +79,19 @@ namespace Us.Core.FrameWork.BrateBex
         /// <param name="_LoginUserInfo"></param>
         public static void KIOP_Cookies_SetLogin(TokenSSOUserInfo _LoginUserInfo, string sDomain = "", bool bSecure = false)
         {
-            var options1 = new CookieOptions
+            var options = new CookieOptions
             {
                 Secure = bSecure,
                 HttpOnly = true,
                 Domain = String.IsNullOrEmpty(sDomain) ? null : sDomain,
                 SameSite = SameSiteMode.Lax,
-                Expires = new DateTimeOffset(_LoginUserInfo.expires.AddDays(0))
+                Expires = new DateTimeOffset(_LoginUserInfo.expires)
             };
-            string sValue = "";
-            sValue = _LoginUserInfo.token;
+            string sValue = _LoginUserInfo.token;
 
           
 
-            UsHttpContext.Current.Response.Cookies.Append(_BasicEntity.UsCookieName, sValue, options1);
+            UsHttpContext.Current.Response.Cookies.Append(_BasicEntity.UsCookieName, sValue, options);
             UsHttpContext.Current.Items[_BasicEntity.UsCookieName] = sValue;
         }
 

@@ -511,10 +511,10 @@ namespace Us.Core.FrameWork.BrateBex
             #endregion
 
             #region  摸版的创建
-            IWorkbook XSSFWorkbook = null;
+            IWorkbook workbook = null;
             ISheet sheet = null;
 
-            var isSonLodeFile = false;//是否用子模板
+            var isTemplateFile = false;//是否用子模板
             // A template file named sSelfFilePath plus ".xlsx" is used when it exists; its sheet
             // is looked up by sSheet, which must already exist in the template.
             var sFileString = UsMapPath.UsPath(uExcel.sSelfFilePath + ExcelExt);
@@ -538,17 +538,17 @@ namespace Us.Core.FrameWork.BrateBex
                 // The template is opened read-write and loaded into memory; the report is saved to
                 // sSavePath, not back to the template.
                 var fs = new FileStream(sFileString, FileMode.Open, FileAccess.ReadWrite);
-                XSSFWorkbook = new XSSFWorkbook(fs, false);
-                sheet = XSSFWorkbook.GetSheet(uExcel.sSheet);
-                isSonLodeFile = true;
+                workbook = new XSSFWorkbook(fs, false);
+                sheet = workbook.GetSheet(uExcel.sSheet);
+                isTemplateFile = true;
             }
             else
             {
-                XSSFWorkbook = new XSSFWorkbook();
-                sheet = XSSFWorkbook.CreateSheet(uExcel.sSheet);
+                workbook = new XSSFWorkbook();
+                sheet = workbook.CreateSheet(uExcel.sSheet);
             }
             //单元格样式1
-            CellStyleValue = XSSFWorkbook.CreateCellStyle();
+            CellStyleValue = workbook.CreateCellStyle();
             CellStyleValue.Alignment = HorizontalAlignment.Center;
             CellStyleValue.VerticalAlignment = VerticalAlignment.Center;
             CellStyleValue.BorderBottom = BorderStyle.Thin;
@@ -556,12 +556,12 @@ namespace Us.Core.FrameWork.BrateBex
             CellStyleValue.BorderRight = BorderStyle.Thin;
             CellStyleValue.BorderTop = BorderStyle.Thin;
             CellStyleValue.WrapText = true;
-            fontCellStyleValue = XSSFWorkbook.CreateFont();
+            fontCellStyleValue = workbook.CreateFont();
             fontCellStyleValue.FontHeightInPoints = 11;
             fontCellStyleValue.FontName = KRF_Tools.BrateBex_SimSun;
             CellStyleValue.SetFont(fontCellStyleValue);
             //单元格样式1
-            CellStyleValueDouble = XSSFWorkbook.CreateCellStyle();
+            CellStyleValueDouble = workbook.CreateCellStyle();
             CellStyleValueDouble.Alignment = HorizontalAlignment.Center;
             CellStyleValueDouble.VerticalAlignment = VerticalAlignment.Center;
             CellStyleValueDouble.BorderBottom = BorderStyle.Thin;
@@ -569,17 +569,17 @@ namespace Us.Core.FrameWork.BrateBex
             CellStyleValueDouble.BorderRight = BorderStyle.Thin;
             CellStyleValueDouble.BorderTop = BorderStyle.Thin;
             CellStyleValueDouble.WrapText = true;
-            fontCellStyleValueDouble = XSSFWorkbook.CreateFont();
+            fontCellStyleValueDouble = workbook.CreateFont();
             fontCellStyleValueDouble.FontHeightInPoints = 11;
             fontCellStyleValueDouble.FontName = KRF_Tools.BrateBex_SimSun;
             CellStyleValueDouble.SetFont(fontCellStyleValueDouble);
-            CellStyleValueDouble_2 = XSSFWorkbook.CreateCellStyle();
+            CellStyleValueDouble_2 = workbook.CreateCellStyle();
             // Only the Double style gets the built-in number format from Us_Sheet_Value_FormAt_1;
             // integer and text cells use CellStyleValue without a format.
             CellStyleValueDouble.DataFormat = HSSFDataFormat.GetBuiltinFormat(KRF_Tools.Us_Sheet_Value_FormAt_1);
             //标题样式
             col1 = Color.FromArgb(242, 242, 242);//灰色
-            CellStyleRowHeadTitle = XSSFWorkbook.CreateCellStyle();
+            CellStyleRowHeadTitle = workbook.CreateCellStyle();
             CellStyleRowHeadTitle.Alignment = HorizontalAlignment.Center;
             CellStyleRowHeadTitle.VerticalAlignment = VerticalAlignment.Center;
             CellStyleRowHeadTitle.BorderBottom = BorderStyle.Thin;
@@ -587,14 +587,14 @@ namespace Us.Core.FrameWork.BrateBex
             CellStyleRowHeadTitle.BorderRight = BorderStyle.Thin;
             CellStyleRowHeadTitle.BorderTop = BorderStyle.Thin;
             CellStyleRowHeadTitle.WrapText = true;
-            IFont fontCellStyleValue1 = XSSFWorkbook.CreateFont();
+            IFont fontCellStyleValue1 = workbook.CreateFont();
             fontCellStyleValue1.FontHeightInPoints = 11;
             fontCellStyleValue1.Color = HSSFColor.Black.Index;
             fontCellStyleValue1.FontName = KRF_Tools.BrateBex_SimSun;
             fontCellStyleValue1.IsBold = true;
             CellStyleRowHeadTitle.SetFont(fontCellStyleValue1);
             //样式3_标题
-            CellStyleTitle = XSSFWorkbook.CreateCellStyle();
+            CellStyleTitle = workbook.CreateCellStyle();
             CellStyleTitle.Alignment = HorizontalAlignment.Center;
             CellStyleTitle.VerticalAlignment = VerticalAlignment.Center;
             CellStyleTitle.BorderBottom = BorderStyle.None;
@@ -602,12 +602,12 @@ namespace Us.Core.FrameWork.BrateBex
             CellStyleTitle.BorderRight = BorderStyle.None;
             CellStyleTitle.BorderTop = BorderStyle.None;
             CellStyleTitle.WrapText = true;
-            fontCellStyleTitle = XSSFWorkbook.CreateFont();
+            fontCellStyleTitle = workbook.CreateFont();
             fontCellStyleTitle.FontHeightInPoints = 20;
             fontCellStyleTitle.FontName = KRF_Tools.BrateBex_SimSun;
             CellStyleTitle.SetFont(fontCellStyleTitle);
             //样式4_标题
-            CellStyleTitleChild = XSSFWorkbook.CreateCellStyle();
+            CellStyleTitleChild = workbook.CreateCellStyle();
             CellStyleTitleChild.Alignment = HorizontalAlignment.Left;
             CellStyleTitleChild.VerticalAlignment = VerticalAlignment.Center;
             CellStyleTitleChild.BorderBottom = BorderStyle.None;
@@ -615,7 +615,7 @@ namespace Us.Core.FrameWork.BrateBex
             CellStyleTitleChild.BorderRight = BorderStyle.None;
             CellStyleTitleChild.BorderTop = BorderStyle.None;
             CellStyleTitleChild.WrapText = true;
-            fontCellStyleTitleChild = XSSFWorkbook.CreateFont();
+            fontCellStyleTitleChild = workbook.CreateFont();
             fontCellStyleTitleChild.FontHeightInPoints = 11;
             fontCellStyleTitleChild.FontName = KRF_Tools.BrateBex_SimSun;
             CellStyleTitleChild.SetFont(fontCellStyleTitleChild);
@@ -623,7 +623,7 @@ namespace Us.Core.FrameWork.BrateBex
             // Orientation is applied even when a template is used; margins and the other print
             // settings below are applied only to new sheets.
             sheet.PrintSetup.Landscape = uExcel.Landscape;
-            if (isSonLodeFile == false)
+            if (isTemplateFile == false)
             {
                 //页面边距
                 sheet.SetMargin(MarginType.RightMargin, 0.5);
@@ -823,7 +823,7 @@ namespace Us.Core.FrameWork.BrateBex
             sheet.ForceFormulaRecalculation = true;
             // File.Create overwrites an existing file of the same name.
             var file = File.Create(sSavePath);
-            XSSFWorkbook.Write(file);
+            workbook.Write(file);
             file.Close();
             #endregion
             #region 用户输出
@@ -994,9 +994,9 @@ namespace Us.Core.FrameWork.BrateBex
             #endregion
 
             #region  摸版的创建
-            IWorkbook XSSFWorkbook = null;
+            IWorkbook workbook = null;
             ISheet sheet = null;
-            var isSonLodeFile = false;//是否用子模板
+            var isTemplateFile = false;//是否用子模板
             var sFileString = UsMapPath.UsPath(uExcel.sSelfFilePath + ExcelExt);
             ICellStyle CellStyleValue = null;
             IFont fontCellStyleValue = null;
@@ -1016,17 +1016,17 @@ namespace Us.Core.FrameWork.BrateBex
             if (File.Exists(sFileString))
             {
                 var fs = new FileStream(sFileString, FileMode.Open, FileAccess.ReadWrite);
-                XSSFWorkbook = new XSSFWorkbook(fs, false);
-                sheet = XSSFWorkbook.GetSheet(uExcel.sSheet);
-                isSonLodeFile = true;
+                workbook = new XSSFWorkbook(fs, false);
+                sheet = workbook.GetSheet(uExcel.sSheet);
+                isTemplateFile = true;
             }
             else
             {
-                XSSFWorkbook = new XSSFWorkbook();
-                sheet = XSSFWorkbook.CreateSheet(uExcel.sSheet);
+                workbook = new XSSFWorkbook();
+                sheet = workbook.CreateSheet(uExcel.sSheet);
             }
             //单元格样式1
-            CellStyleValue = XSSFWorkbook.CreateCellStyle();
+            CellStyleValue = workbook.CreateCellStyle();
             CellStyleValue.Alignment = HorizontalAlignment.Center;
             CellStyleValue.VerticalAlignment = VerticalAlignment.Center;
             CellStyleValue.BorderBottom = BorderStyle.Thin;
@@ -1034,12 +1034,12 @@ namespace Us.Core.FrameWork.BrateBex
             CellStyleValue.BorderRight = BorderStyle.Thin;
             CellStyleValue.BorderTop = BorderStyle.Thin;
             CellStyleValue.WrapText = true;
-            fontCellStyleValue = XSSFWorkbook.CreateFont();
+            fontCellStyleValue = workbook.CreateFont();
             fontCellStyleValue.FontHeightInPoints = 11;
             fontCellStyleValue.FontName = KRF_Tools.BrateBex_SimSun;
             CellStyleValue.SetFont(fontCellStyleValue);
             //单元格样式1
-            CellStyleValueDouble = XSSFWorkbook.CreateCellStyle();
+            CellStyleValueDouble = workbook.CreateCellStyle();
             CellStyleValueDouble.Alignment = HorizontalAlignment.Center;
             CellStyleValueDouble.VerticalAlignment = VerticalAlignment.Center;
             CellStyleValueDouble.BorderBottom = BorderStyle.Thin;
@@ -1047,15 +1047,15 @@ namespace Us.Core.FrameWork.BrateBex
             CellStyleValueDouble.BorderRight = BorderStyle.Thin;
             CellStyleValueDouble.BorderTop = BorderStyle.Thin;
             CellStyleValueDouble.WrapText = true;
-            fontCellStyleValueDouble = XSSFWorkbook.CreateFont();
+            fontCellStyleValueDouble = workbook.CreateFont();
             fontCellStyleValueDouble.FontHeightInPoints = 11;
             fontCellStyleValueDouble.FontName = KRF_Tools.BrateBex_SimSun;
             CellStyleValueDouble.SetFont(fontCellStyleValueDouble);
-            CellStyleValueDouble_2 = XSSFWorkbook.CreateCellStyle();
+            CellStyleValueDouble_2 = workbook.CreateCellStyle();
             CellStyleValueDouble.DataFormat = HSSFDataFormat.GetBuiltinFormat(KRF_Tools.Us_Sheet_Value_FormAt_1);
             //标题样式
             col1 = Color.FromArgb(242, 242, 242);//灰色
-            CellStyleRowHeadTitle = XSSFWorkbook.CreateCellStyle();
+            CellStyleRowHeadTitle = workbook.CreateCellStyle();
             CellStyleRowHeadTitle.Alignment = HorizontalAlignment.Center;
             CellStyleRowHeadTitle.VerticalAlignment = VerticalAlignment.Center;
             CellStyleRowHeadTitle.BorderBottom = BorderStyle.Thin;
@@ -1063,14 +1063,14 @@ namespace Us.Core.FrameWork.BrateBex
             CellStyleRowHeadTitle.BorderRight = BorderStyle.Thin;
             CellStyleRowHeadTitle.BorderTop = BorderStyle.Thin;
             CellStyleRowHeadTitle.WrapText = true;
-            IFont fontCellStyleValue1 = XSSFWorkbook.CreateFont();
+            IFont fontCellStyleValue1 = workbook.CreateFont();
             fontCellStyleValue1.FontHeightInPoints = 11;
             fontCellStyleValue1.Color = HSSFColor.Black.Index;
             fontCellStyleValue1.FontName = KRF_Tools.BrateBex_SimSun;
             fontCellStyleValue1.IsBold = true;
             CellStyleRowHeadTitle.SetFont(fontCellStyleValue1);
             //样式3_标题
-            CellStyleTitle = XSSFWorkbook.CreateCellStyle();
+            CellStyleTitle = workbook.CreateCellStyle();
             CellStyleTitle.Alignment = HorizontalAlignment.Center;
             CellStyleTitle.VerticalAlignment = VerticalAlignment.Center;
             CellStyleTitle.BorderBottom = BorderStyle.None;
@@ -1078,12 +1078,12 @@ namespace Us.Core.FrameWork.BrateBex
             CellStyleTitle.BorderRight = BorderStyle.None;
             CellStyleTitle.BorderTop = BorderStyle.None;
             CellStyleTitle.WrapText = true;
-            fontCellStyleTitle = XSSFWorkbook.CreateFont();
+            fontCellStyleTitle = workbook.CreateFont();
             fontCellStyleTitle.FontHeightInPoints = 20;
             fontCellStyleTitle.FontName = KRF_Tools.BrateBex_SimSun;
             CellStyleTitle.SetFont(fontCellStyleTitle);
             //样式4_标题
-            CellStyleTitleChild = XSSFWorkbook.CreateCellStyle();
+            CellStyleTitleChild = workbook.CreateCellStyle();
             CellStyleTitleChild.Alignment = HorizontalAlignment.Left;
             CellStyleTitleChild.VerticalAlignment = VerticalAlignment.Center;
             CellStyleTitleChild.BorderBottom = BorderStyle.None;
@@ -1091,13 +1091,13 @@ namespace Us.Core.FrameWork.BrateBex
             CellStyleTitleChild.BorderRight = BorderStyle.None;
             CellStyleTitleChild.BorderTop = BorderStyle.None;
             CellStyleTitleChild.WrapText = true;
-            fontCellStyleTitleChild = XSSFWorkbook.CreateFont();
+            fontCellStyleTitleChild = workbook.CreateFont();
             fontCellStyleTitleChild.FontHeightInPoints = 11;
             fontCellStyleTitleChild.FontName = KRF_Tools.BrateBex_SimSun;
             CellStyleTitleChild.SetFont(fontCellStyleTitleChild);
 
             sheet.PrintSetup.Landscape = uExcel.Landscape;
-            if (isSonLodeFile == false)
+            if (isTemplateFile == false)
             {
                 //页面边距
                 sheet.SetMargin(MarginType.LeftMargin, 0.3);
@@ -1284,7 +1284,7 @@ namespace Us.Core.FrameWork.BrateBex
             sheet.ForceFormulaRecalculation = true;
             // Overwrites any existing file at the save path.
             var file = File.Create(sSavePath);
-            XSSFWorkbook.Write(file);
+            workbook.Write(file);
             file.Close();
             #endregion
             #region 用户输出

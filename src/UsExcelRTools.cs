@@ -26,14 +26,14 @@ namespace Us.Core.FrameWork.BrateBex
         {
             // The extension is lower-cased so that names in upper case still match the format
             // checks below.
-            string extendionName = Path.GetExtension(filePath).ToLower();
+            string extensionName = Path.GetExtension(filePath).ToLower();
             DataTable dt = new DataTable();
-            if (EncodedStrings.Get(-1842808694 ^ -1842810974) == extendionName)
+            if (EncodedStrings.Get(-1842808694 ^ -1842810974) == extensionName)
             {
      
                 dt = ReadExcelXLSX(filePath, SheetName);
             }
-            else if (EncodedStrings.Get(-372253412 ^ -372258262) == extendionName)
+            else if (EncodedStrings.Get(-372253412 ^ -372258262) == extensionName)
             {
              
                 dt = ReadExcelXLS(filePath, SheetName);
@@ -48,20 +48,20 @@ namespace Us.Core.FrameWork.BrateBex
         public static DataSet UsReadExcelFileDs(string filePath)
         {
             // Lower-cased so that the comparison against each format's extension ignores case.
-            string extendionName = Path.GetExtension(filePath).ToLower();
-            DataSet dt = new DataSet();
+            string extensionName = Path.GetExtension(filePath).ToLower();
+            DataSet ds = new DataSet();
             // When the extension matches neither format, the caller receives an empty DataSet.
-            if (EncodedStrings.Get(1047386471 ^ 1047383631) == extendionName)
+            if (EncodedStrings.Get(1047386471 ^ 1047383631) == extensionName)
             {
 
-                dt = ReadExcelXLSXSheet(filePath);
+                ds = ReadExcelXLSXSheet(filePath);
             }
-            else if (EncodedStrings.Get(1565955824 ^ 1565950406) == extendionName)
+            else if (EncodedStrings.Get(1565955824 ^ 1565950406) == extensionName)
             {
        
-                dt = ReadExcelXLSSheet(filePath);
+                ds = ReadExcelXLSSheet(filePath);
             }
-            return dt;
+            return ds;
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace Us.Core.FrameWork.BrateBex
         /// <returns></returns>
         private static DataTable ReadExcelXLS(string path, string SheetName = "Sheet1")
         {
-            HSSFWorkbook commonWork = null;
+            HSSFWorkbook workbook = null;
             DataTable dt = new DataTable();
             try
             {
@@ -81,9 +81,9 @@ namespace Us.Core.FrameWork.BrateBex
                 using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     fs.Position = 0;
-                    commonWork = new HSSFWorkbook(fs);
+                    workbook = new HSSFWorkbook(fs);
 
-                    ISheet sheet = commonWork.GetSheet(SheetName);
+                    ISheet sheet = workbook.GetSheet(SheetName);
                     IEnumerator rows = sheet.GetRowEnumerator();
                     dt.TableName = SheetName;
                     // The first row the enumerator returns becomes the header, even when physical
@@ -149,7 +149,7 @@ namespace Us.Core.FrameWork.BrateBex
         /// <returns></returns>
         private static DataTable ReadExcelXLSX(string path, string SheetName = "Sheet1")
         {
-            XSSFWorkbook commonWork = null;
+            XSSFWorkbook workbook = null;
             DataTable dt = new DataTable();
             try
             {
@@ -158,9 +158,9 @@ namespace Us.Core.FrameWork.BrateBex
                 {
                     fs.Position = 0;
                     // The second argument is passed as false to the XSSF workbook constructor.
-                    commonWork = new XSSFWorkbook(fs, false);
+                    workbook = new XSSFWorkbook(fs, false);
                      
-                    ISheet sheet = commonWork.GetSheet(SheetName);
+                    ISheet sheet = workbook.GetSheet(SheetName);
                      
                     IEnumerator rows = sheet.GetRowEnumerator();
                     dt.TableName = SheetName;
@@ -227,27 +227,27 @@ namespace Us.Core.FrameWork.BrateBex
         /// <returns></returns>
         private static DataSet ReadExcelXLSSheet(string path)
         {
-            HSSFWorkbook commonWork = null;
+            HSSFWorkbook workbook = null;
             DataSet ds = new DataSet();
             try
             {
                 using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     fs.Position = 0;
-                    commonWork = new HSSFWorkbook(fs);
+                    workbook = new HSSFWorkbook(fs);
 
 
 
                     // Each sheet becomes one table, named after its sheet and kept in workbook
                     // order; an empty sheet gives an empty table. A failure in any sheet leaves
                     // the sheets after it unread.
-                    for (int k = 0; k < commonWork.NumberOfSheets; k++)
+                    for (int k = 0; k < workbook.NumberOfSheets; k++)
                     {
 
-                        ISheet sheet = commonWork.GetSheetAt(k);
+                        ISheet sheet = workbook.GetSheetAt(k);
                         IEnumerator rows = sheet.GetRowEnumerator();
                         DataTable dt = new DataTable();
-                        dt.TableName = commonWork.GetSheetName(k);
+                        dt.TableName = workbook.GetSheetName(k);
                         if (!rows.MoveNext())
                         {
                             ds.Tables.Add(dt);
@@ -308,7 +308,7 @@ namespace Us.Core.FrameWork.BrateBex
         /// <returns></returns>
         private static DataSet ReadExcelXLSXSheet(string path)
         {
-            XSSFWorkbook commonWork = null;
+            XSSFWorkbook workbook = null;
             DataSet ds = new DataSet();
             try
             {
@@ -316,14 +316,14 @@ namespace Us.Core.FrameWork.BrateBex
                 using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     fs.Position = 0;
-                    commonWork = new XSSFWorkbook(fs, false);
+                    workbook = new XSSFWorkbook(fs, false);
 
-                    for (int k = 0; k < commonWork.NumberOfSheets; k++)
+                    for (int k = 0; k < workbook.NumberOfSheets; k++)
                     {
-                        ISheet sheet = commonWork.GetSheetAt(k);
+                        ISheet sheet = workbook.GetSheetAt(k);
                         IEnumerator rows = sheet.GetRowEnumerator();
                         DataTable dt = new DataTable();
-                        dt.TableName = commonWork.GetSheetName(k);
+                        dt.TableName = workbook.GetSheetName(k);
                         if (!rows.MoveNext())
                         {
                             ds.Tables.Add(dt);

@@ -95,7 +95,7 @@ namespace Us.Core.FrameWork.BrateBex
 
             string rtInfo = "";
 
-            Dictionary<string, string> List = new Dictionary<string, string>();
+            Dictionary<string, string> dict = new Dictionary<string, string>();
 
             Type t = entity.GetType();
 
@@ -108,9 +108,9 @@ namespace Us.Core.FrameWork.BrateBex
                 string value = "";
                 if (pro.GetValue(entity, null) != null) { value = pro.GetValue(entity, null).ToString(); }
 
-                if (!List.ContainsKey(key))
+                if (!dict.ContainsKey(key))
                 {
-                    List.Add(key, value);
+                    dict.Add(key, value);
                 }
 
             }
@@ -125,15 +125,15 @@ namespace Us.Core.FrameWork.BrateBex
                 string value = "";
                 if (pro.GetValue(entity1, null) != null) { value = pro.GetValue(entity1, null).ToString(); }
 
-                if (!List.ContainsKey(key))
+                if (!dict.ContainsKey(key))
                 {
-                    List.Add(key, value);
+                    dict.Add(key, value);
                 }
 
             }
 
 
-            foreach (KeyValuePair<string, string> kvp in List)
+            foreach (KeyValuePair<string, string> kvp in dict)
             {
 
                 rtInfo += "\"" + kvp.Key + "\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(kvp.Value) + "\",";
@@ -433,37 +433,37 @@ namespace Us.Core.FrameWork.BrateBex
                                 //为整数
                                 if (sProValueType.IndexOf("int") >= 0)
                                 {
-                                    int iVaue = oValue.Ext_IsDBNull().Ext_ToInt();
-                                    pro.SetValue(entity, iVaue, null);
+                                    int iValue = oValue.Ext_IsDBNull().Ext_ToInt();
+                                    pro.SetValue(entity, iValue, null);
                                 }
 
                                 //浮点
                                 else if (sProValueType.IndexOf("double") >= 0)
                                 {
-                                    double iVaue = Convert.ToDouble(oValue);
-                                    pro.SetValue(entity, iVaue, null);
+                                    double dValue = Convert.ToDouble(oValue);
+                                    pro.SetValue(entity, dValue, null);
                                 }
 
                                 //浮点
                                 else if (sProValueType.IndexOf("decimal") >= 0 || sProValueType.IndexOf("single") >= 0)
                                 {
-                                    decimal iVaue = Convert.ToDecimal(oValue);
-                                    pro.SetValue(entity, sProValueType.IndexOf("single") >= 0 ? (object)(float)iVaue : iVaue, null);
+                                    decimal dValue = Convert.ToDecimal(oValue);
+                                    pro.SetValue(entity, sProValueType.IndexOf("single") >= 0 ? (object)(float)dValue : dValue, null);
                                 }
 
                                 //布尔
                                 else if (sProValueType.IndexOf("bool") >= 0)
                                 {
-                                    bool iVaue = oValue.Ext_IsDBNull().UsK_GetValue();
-                                    pro.SetValue(entity, iVaue, null);
+                                    bool bValue = oValue.Ext_IsDBNull().UsK_GetValue();
+                                    pro.SetValue(entity, bValue, null);
                                 }
 
                                 //字符串
                                 else if (sProValueType.IndexOf("string") >= 0)
                                 {
-                                    string iVaue = oValue.Ext_IsDBNull().Trim();
-                                    if (isXss) { iVaue = iVaue.Ext_UsBadCharHTMLBasic(); }
-                                    pro.SetValue(entity, iVaue, null);
+                                    string sValue = oValue.Ext_IsDBNull().Trim();
+                                    if (isXss) { sValue = sValue.Ext_UsBadCharHTMLBasic(); }
+                                    pro.SetValue(entity, sValue, null);
 
 
                                 }
@@ -697,9 +697,9 @@ namespace Us.Core.FrameWork.BrateBex
             }
 
             //由记录数和页面数
-            int iSzie = pPage.iPageIndex / isize;
-            iSzie++;
-            pPage.iPageIndex = iSzie;
+            int iPage = pPage.iPageIndex / isize;
+            iPage++;
+            pPage.iPageIndex = iPage;
             pPage.iPageSize = isize;
 
             pPage.sSearch = UsURLTools.UsGetURLParaCore("search", "", true);

@@ -14,17 +14,17 @@ namespace Us.Core.FrameWork.BrateBex
         /// <returns></returns>
         public static string UsK_GetTokenStr(AttrType attrtype)
         {
-            string sUserID = "";
-            sUserID = UsURLTools.UsGetHeaderCore(SsoSupport.PBKEY_HeaderAuthorizationToken, "");
-            if (string.IsNullOrEmpty(sUserID))
+            string sToken = "";
+            sToken = UsURLTools.UsGetHeaderCore(SsoSupport.PBKEY_HeaderAuthorizationToken, "");
+            if (string.IsNullOrEmpty(sToken))
             {
-                sUserID = UsURLTools.UsGetURLParaCore(SsoSupport.Lasturl_Query_key, "", true);
-                if (string.IsNullOrEmpty(sUserID))
+                sToken = UsURLTools.UsGetURLParaCore(SsoSupport.Lasturl_Query_key, "", true);
+                if (string.IsNullOrEmpty(sToken))
                 {
-                    sUserID = UsCookiesTools.KIOP_Cookies_GetLogin();
+                    sToken = UsCookiesTools.KIOP_Cookies_GetLogin();
                 }
             }
-            return sUserID;
+            return sToken;
         }
 
 

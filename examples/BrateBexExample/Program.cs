@@ -1,4 +1,4 @@
-// A short ASP.NET Core app using the library: UsHttpContext is registered at start, then two jobs.
+// A short ASP.NET Core app using the library: UsHttpContext is registered at start, then two endpoints.
 using System.Data;
 using Us.Core.FrameWork.BrateBex;
 

@@ -17,14 +17,14 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
 	{
 		public static KN_K_Crp_Config GetConfig()
 		{
-			KN_K_Crp_Config kN_K_Crp_Config = null;
+			KN_K_Crp_Config crpConfig = null;
 			// A nonzero result gives null rather than throwing, so callers must check for null.
-			KAPIResult kAPIResult = UsKFileTools.UsFileReadVirtual("Config/kset.config", null);
-			if (kAPIResult.result == 0)
+			KAPIResult readResult = UsKFileTools.UsFileReadVirtual("Config/kset.config", null);
+			if (readResult.result == 0)
 			{
-				kN_K_Crp_Config = UsKJSONTools.DeserializeObject<KN_K_Crp_Config>(kAPIResult.msg);
+				crpConfig = UsKJSONTools.DeserializeObject<KN_K_Crp_Config>(readResult.msg);
 			}
-			return kN_K_Crp_Config;
+			return crpConfig;
 		}
 
 		public static async Task<APIResult> SaveConfig(KRtspServerConfig_Odata_CRP config)
@@ -34,82 +34,82 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
 				result = 0,
 				msg = KRF_Tools.BrateBex_SaveConfigSuccess
 			};
-			KN_K_Crp_Config kN_K_Crp_Config = new KN_K_Crp_Config();
-			kN_K_Crp_Config.oserver = config.oserver;
+			KN_K_Crp_Config crpConfig = new KN_K_Crp_Config();
+			crpConfig.oserver = config.oserver;
 			// Only the first enabled CRP entry is used; later enabled ones are ignored.
-			foreach (KN_K_ServerItem item in kN_K_Crp_Config.oserver)
+			foreach (KN_K_ServerItem item in crpConfig.oserver)
 			{
 				if (item.server_type_enum == KN_K_ServerItem_Type.TYPE_CRP && item.isenable == 1)
 				{
-					kN_K_Crp_Config.crp = item;
+					crpConfig.crp = item;
 					break;
 				}
 			}
-			foreach (KN_K_ServerItem item2 in kN_K_Crp_Config.oserver)
+			foreach (KN_K_ServerItem item in crpConfig.oserver)
 			{
-				if (item2.server_type_enum == KN_K_ServerItem_Type.TYPE_UCT && item2.isenable == 1)
+				if (item.server_type_enum == KN_K_ServerItem_Type.TYPE_UCT && item.isenable == 1)
 				{
-					kN_K_Crp_Config.uct = item2;
+					crpConfig.uct = item;
 					break;
 				}
 			}
 			// An enabled CRP server is required, while an enabled UCT server is optional and uct
 			// may stay null.
-			if (kN_K_Crp_Config.crp == null)
+			if (crpConfig.crp == null)
 			{
 				result.result = -1;
 				result.msg = KRF_Tools.BrateBex_ConfigNotFound;
 				return result;
 			}
-			kN_K_Crp_Config.kweb = UsKJSONTools.DeserializeObject<KN_K_Crp_Web>(config.kweb.ToString());
-			if (kN_K_Crp_Config.kweb != null)
+			crpConfig.kweb = UsKJSONTools.DeserializeObject<KN_K_Crp_Web>(config.kweb.ToString());
+			if (crpConfig.kweb != null)
 			{
-				if (!string.IsNullOrEmpty(kN_K_Crp_Config.kweb.iop_camera_teacher_id))
+				if (!string.IsNullOrEmpty(crpConfig.kweb.iop_camera_teacher_id))
 				{
 					// Each list is replaced only when its comma-separated source is non-empty;
 					// otherwise the value from the deserialized kweb is kept.
-					kN_K_Crp_Config.kweb.camera_teacher_id = UsKExten.Ext_SplitList(kN_K_Crp_Config.kweb.iop_camera_teacher_id, ",");
+					crpConfig.kweb.camera_teacher_id = UsKExten.Ext_SplitList(crpConfig.kweb.iop_camera_teacher_id, ",");
 				}
-				if (!string.IsNullOrEmpty(kN_K_Crp_Config.kweb.iop_camera_student_id))
+				if (!string.IsNullOrEmpty(crpConfig.kweb.iop_camera_student_id))
 				{
-					kN_K_Crp_Config.kweb.camera_student_id = UsKExten.Ext_SplitList(kN_K_Crp_Config.kweb.iop_camera_student_id, ",");
+					crpConfig.kweb.camera_student_id = UsKExten.Ext_SplitList(crpConfig.kweb.iop_camera_student_id, ",");
 				}
-				if (!string.IsNullOrEmpty(kN_K_Crp_Config.kweb.iop_camera_pc_id))
+				if (!string.IsNullOrEmpty(crpConfig.kweb.iop_camera_pc_id))
 				{
-					kN_K_Crp_Config.kweb.camera_pc_id = UsKExten.Ext_SplitList(kN_K_Crp_Config.kweb.iop_camera_pc_id, ",");
+					crpConfig.kweb.camera_pc_id = UsKExten.Ext_SplitList(crpConfig.kweb.iop_camera_pc_id, ",");
 				}
 			}
-			kN_K_Crp_Config.conn = config.conn;
-			kN_K_Crp_Config.videolist = config.videolist;
-			kN_K_Crp_Config.roomlist = config.roomlist;
-			List<RoomVideoSync> videolist = kN_K_Crp_Config.videolist;
+			crpConfig.conn = config.conn;
+			crpConfig.videolist = config.videolist;
+			crpConfig.roomlist = config.roomlist;
+			List<RoomVideoSync> videolist = crpConfig.videolist;
 			Dictionary<string, KN_K_Crp_Config_RoomVideoItem> dictionary = new Dictionary<string, KN_K_Crp_Config_RoomVideoItem>();
-			foreach (RoomVideoSync item3 in videolist)
+			foreach (RoomVideoSync video in videolist)
 			{
-				string roomid = item3.roomid;
+				string roomid = video.roomid;
 				if (!dictionary.ContainsKey(roomid))
 				{
 					dictionary.Add(roomid, new KN_K_Crp_Config_RoomVideoItem());
 				}
-				string id = item3.id;
+				string id = video.id;
 				// This assumes kweb and all three id lists are non-null.
-				if (kN_K_Crp_Config.kweb.camera_teacher_id.Contains(id))
+				if (crpConfig.kweb.camera_teacher_id.Contains(id))
 				{
-					dictionary[roomid].teacher.Add(item3);
+					dictionary[roomid].teacher.Add(video);
 				}
-				if (kN_K_Crp_Config.kweb.camera_student_id.Contains(id))
+				if (crpConfig.kweb.camera_student_id.Contains(id))
 				{
-					dictionary[roomid].student.Add(item3);
+					dictionary[roomid].student.Add(video);
 				}
-				if (kN_K_Crp_Config.kweb.camera_pc_id.Contains(id))
+				if (crpConfig.kweb.camera_pc_id.Contains(id))
 				{
-					dictionary[roomid].pc.Add(item3);
+					dictionary[roomid].pc.Add(video);
 				}
 			}
-			kN_K_Crp_Config.dict = dictionary;
+			crpConfig.dict = dictionary;
 			// This calls the synchronous overload with no await, and any write failure is not
 			// reflected in the result.
-			SaveConfig(kN_K_Crp_Config);
+			SaveConfig(crpConfig);
 			return result;
 		}
 

@@ -92,11 +92,11 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
 
                 // The room name stays as the room id unless the room appears in the configured
                 // room list.
-                var r2 = KCrpTools._crpconfig.roomlist.FirstOrDefault(r => r.roomid == item.room_id);
+                var room = KCrpTools._crpconfig.roomlist.FirstOrDefault(r => r.roomid == item.room_id);
 
-                if (r2 != null)
+                if (room != null)
                 {
-                    item.room_name = r2.roomname;
+                    item.room_name = room.roomname;
                 }
 
                 KNCrpThread.AddToUploadQueue(item);
@@ -149,11 +149,11 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
                 analyse_time = UsKDateTools.BrateBexGetNow()
             };
 
-            var r2 = KCrpTools._crpconfig.roomlist.FirstOrDefault(r => r.roomid == item.room_id);
+            var room = KCrpTools._crpconfig.roomlist.FirstOrDefault(r => r.roomid == item.room_id);
 
-            if (r2 != null)
+            if (room != null)
             {
-                item.room_name = r2.roomname;
+                item.room_name = room.roomname;
             }
 
             KNCrpThread.AddToUploadQueue(item);
@@ -168,19 +168,19 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
         {
             var url = KCrpTools._crpconfig.conn.basic_mmu_url + NSE_Hcter.hc_mediatranscode_url + KCrpTools._crpconfig.conn.token;
 
-            var r = UsKJSONTools.SerializeObject(roominfo);
+            var body = UsKJSONTools.SerializeObject(roominfo);
 
             // Up to five attempts with a blocking one second pause after each failure, including
             // the last. The method returns true whether or not any attempt succeeded.
             for (int i = 0; i < 5; i++)
             {
-                var r2 = UsKHttpTools.UsHTTPSend_In(url, r, UsHTTPMethod.Post, new()
+                var sent = UsKHttpTools.UsHTTPSend_In(url, body, UsHTTPMethod.Post, new()
                 {
                     method = UsHTTP_Used_Method.JSON,
                     TimeOut = 30
                 });
 
-                if (r2.result == 0)
+                if (sent.result == 0)
                 {
                     // Only the first item is logged, and only after a successful post.
                     UsKLogTools.D($"截图内容:成功-房间号:{roominfo[0].room_id}-次数:{roominfo[0].count}");

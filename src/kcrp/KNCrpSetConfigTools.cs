@@ -46,11 +46,11 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
         {
             KNCrp_Config result = null;
 
-            var result2 = UsKFileTools.UsFileReadVirtual("KNCrp_Config.text");
+            var readResult = UsKFileTools.UsFileReadVirtual("KNCrp_Config.text");
 
-            if (result2.result == 0)
+            if (readResult.result == 0)
             {
-                result = UsKJSONTools.DeserializeObject<KNCrp_Config>(result2.msg);
+                result = UsKJSONTools.DeserializeObject<KNCrp_Config>(readResult.msg);
             }
             else
             {

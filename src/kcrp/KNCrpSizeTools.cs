@@ -18,11 +18,11 @@ namespace Us.Core.FrameWork.BrateBex.kcrp
         {
             KNCrp_SpaceInfo result = null;
 
-            var result2 = UsKFileTools.UsFileReadVirtual("KNCrp_SizeConfig.text");
+            var readResult = UsKFileTools.UsFileReadVirtual("KNCrp_SizeConfig.text");
 
-            if (result2.result == 0)
+            if (readResult.result == 0)
             {
-                result = UsKJSONTools.DeserializeObject<KNCrp_SpaceInfo>(result2.msg);
+                result = UsKJSONTools.DeserializeObject<KNCrp_SpaceInfo>(readResult.msg);
             }
             else
             {

@@ -19,11 +19,11 @@ namespace Us.Core.FrameWork.BrateBex.kvcs
         {
             KRtsp_ServiceConfig result = null;
 
-            var result2 = UsKFileTools.UsFileReadVirtual("KRtsp_Config.text");
+            var readResult = UsKFileTools.UsFileReadVirtual("KRtsp_Config.text");
 
-            if (result2.result == 0)
+            if (readResult.result == 0)
             {
-                result = UsKJSONTools.DeserializeObject<KRtsp_ServiceConfig>(result2.msg);
+                result = UsKJSONTools.DeserializeObject<KRtsp_ServiceConfig>(readResult.msg);
             }
             else
             {

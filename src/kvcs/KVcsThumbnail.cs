@@ -76,14 +76,14 @@ namespace Us.Core.FrameWork.BrateBex.kvcs
 				else
 				{
 					UsKLogTools.W($"FFmpeg 抓取截圖失敗（{process.ExitCode}）：{input}");
-					string[] array = error.Split('\n');
+					string[] lines = error.Split('\n');
 					// Keeps only the last three lines of stderr, where ffmpeg reports the cause;
 					// fewer lines are kept whole.
-					int num = Math.Max(0, array.Length - 3);
-					string source = string.Join("\n", array[num..]).Trim();
-					if (!string.IsNullOrEmpty(source))
+					int start = Math.Max(0, lines.Length - 3);
+					string tail = string.Join("\n", lines[start..]).Trim();
+					if (!string.IsNullOrEmpty(tail))
 					{
-						UsKLogTools.W("FFmpeg 錯誤輸出: " + source);
+						UsKLogTools.W("FFmpeg 錯誤輸出: " + tail);
 					}
 				}
 			}
