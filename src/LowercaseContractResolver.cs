@@ -14,7 +14,7 @@ namespace Us.Core.FrameWork.BrateBex
             {
                 return propertyName;
             }
-            return propertyName.ToLower();
+            return res;
         }
 
 

@@ -11,7 +11,7 @@ namespace Us.Core.FrameWork.BrateBex
 {
     public class UsConfigCore
     {
-        #region app配置文件 WebConfig 的新管理 100%完成  KAPIResult_Basic
+        #region app配置文件 WebConfig 的新管理
         /// <summary>
         ///读取webconfig.json配置
         /// </summary>

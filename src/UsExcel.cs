@@ -348,7 +348,6 @@ namespace Us.Core.FrameWork.BrateBex
                 sPath = UsMapPath.UsPath(sPath);
             }
             sbconn.Append(sPath);
-            sbconn.Append("");
             strConn = sbconn.ToString();
             return strConn;
         }
@@ -390,7 +389,6 @@ namespace Us.Core.FrameWork.BrateBex
                 sPath = UsMapPath.UsPath(sPath);
             }
             sbconn.Append(sPath);
-            sbconn.Append("");
             strConn = sbconn.ToString();
             return strConn;
         }
@@ -428,9 +426,8 @@ namespace Us.Core.FrameWork.BrateBex
 
             var myDs = new DataSet();
             myDa.Fill(myDs);
-            var dt = new DataTable();
             // Only the first result table is returned.
-            dt = myDs.Tables[0];
+            var dt = myDs.Tables[0];
 
             return dt;
         }
@@ -644,7 +641,7 @@ namespace Us.Core.FrameWork.BrateBex
             // The column count for title merges comes from sExcelTitleKey, so it must not be null
             // even when empty; an empty string gives 1 column.
             var iColumnCount = (uExcel.sExcelTitleKey.Split(',')).Length;
-            #region 1标题 
+            #region 标题
             if (!string.IsNullOrEmpty(uExcel.sTitle))
             {
                 iRowStart++;
@@ -658,7 +655,7 @@ namespace Us.Core.FrameWork.BrateBex
                 UsExcelSetCellMerge(sheet, iRowStart, iRowStart, 0, iColumnCount - 1);
             }
             #endregion
-            #region 2表头小标题 
+            #region 表头小标题
             if (!string.IsNullOrEmpty(uExcel.sTitleSub))
             {
                 iRowStart++;
@@ -685,7 +682,7 @@ namespace Us.Core.FrameWork.BrateBex
             }
             #endregion
 
-            #region 4标签页 标题
+            #region 标签页 标题
             //标题set
             if (uExcel.sExcelTitleKey != "")
             {
@@ -717,7 +714,7 @@ namespace Us.Core.FrameWork.BrateBex
                 }
             }
             #endregion
-            #region 4.1.1.1标签页 数据
+            #region 标签页 数据
             var col = dt.Columns.Count;
             // A comma list of column names picks and orders the cells; an empty entry writes an
             // empty cell in that position, and a name not in dt throws.
@@ -1124,7 +1121,7 @@ namespace Us.Core.FrameWork.BrateBex
             // The title and subtitle merge width comes from sExcelTitleKey, which must not be
             // null.
             var iColumnCount = (uExcel.sExcelTitleKey.Split(',')).Length;
-            #region 1标题 
+            #region 标题
             if (!string.IsNullOrEmpty(uExcel.sTitle))
             {
                 iRowStart++;
@@ -1136,7 +1133,7 @@ namespace Us.Core.FrameWork.BrateBex
                 UsExcelSetCellMerge(sheet, iRowStart, iRowStart, 0, iColumnCount - 1);
             }
             #endregion
-            #region 2表头小标题 
+            #region 表头小标题
             if (!string.IsNullOrEmpty(uExcel.sTitleSub))
             {
                 iRowStart++;
@@ -1159,7 +1156,7 @@ namespace Us.Core.FrameWork.BrateBex
                 ArraySize = ExcelPath.ExcelCellWidthDefaultKey.Split(',');
             }
             #endregion
-            #region 4标签页 标题
+            #region 标签页 标题
             //标题set
             if (uExcel.sExcelTitleKey != "")
             {
@@ -1186,7 +1183,7 @@ namespace Us.Core.FrameWork.BrateBex
                 }
             }
             #endregion
-            #region 4.1.1.1标签页 数据
+            #region 标签页 数据
             var col = dt.Columns.Count;
             // Value keys select and order DataTable columns; an empty key gives an empty cell.
             if (uExcel.sExcelValueKey != "")//使用KEY转数据

@@ -60,14 +60,7 @@ namespace Us.Core.FrameWork.BrateBex
             if (isOpr)
             {
                 UserMustCheckPwdKey(isOpr);
-                if(!String.IsNullOrEmpty(sGoURL))
-                {
-                    sGoURL = _UserMustCheckPwdGo;
-                }
-                else
-                {
-                    sGoURL = _UserMustCheckPwdGo;
-                }
+                sGoURL = _UserMustCheckPwdGo;
             }
             return isOpr;
         }
