@@ -4,7 +4,6 @@ using System.Data;
 using NPOI.XSSF.UserModel;
 using NPOI.SS.UserModel;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Text;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
@@ -523,7 +522,6 @@ namespace Us.Core.FrameWork.BrateBex
             ICellStyle CellStyleValueDouble_2 = null;
 
             ICellStyle CellStyleRowHeadTitle = null;
-            Color col1 = Color.FromArgb(242, 242, 242);
             ICellStyle CellStyleTitle = null;
             IFont fontCellStyleTitle = null;
 
@@ -575,7 +573,6 @@ namespace Us.Core.FrameWork.BrateBex
             // integer and text cells use CellStyleValue without a format.
             CellStyleValueDouble.DataFormat = HSSFDataFormat.GetBuiltinFormat(KRF_Tools.Us_Sheet_Value_FormAt_1);
             //标题样式
-            col1 = Color.FromArgb(242, 242, 242);//灰色
             CellStyleRowHeadTitle = workbook.CreateCellStyle();
             CellStyleRowHeadTitle.Alignment = HorizontalAlignment.Center;
             CellStyleRowHeadTitle.VerticalAlignment = VerticalAlignment.Center;
@@ -1003,7 +1000,6 @@ namespace Us.Core.FrameWork.BrateBex
             ICellStyle CellStyleValueDouble_2 = null;
 
             ICellStyle CellStyleRowHeadTitle = null;
-            Color col1 = Color.FromArgb(242, 242, 242);
             ICellStyle CellStyleTitle = null;
             IFont fontCellStyleTitle = null;
 
@@ -1051,7 +1047,6 @@ namespace Us.Core.FrameWork.BrateBex
             CellStyleValueDouble_2 = workbook.CreateCellStyle();
             CellStyleValueDouble.DataFormat = HSSFDataFormat.GetBuiltinFormat(KRF_Tools.Us_Sheet_Value_FormAt_1);
             //标题样式
-            col1 = Color.FromArgb(242, 242, 242);//灰色
             CellStyleRowHeadTitle = workbook.CreateCellStyle();
             CellStyleRowHeadTitle.Alignment = HorizontalAlignment.Center;
             CellStyleRowHeadTitle.VerticalAlignment = VerticalAlignment.Center;
