@@ -115,8 +115,6 @@ namespace Us.Core.FrameWork.BrateBex
             }
 
             var isok = true;
-
-            isok = true;
             for (var i = 0; i < str.Length; i++)
             {
                 if (CodeAreaTools.BrateBexConvert_NumString.IndexOf(str.Substring(i, 1)) < 0)
